@@ -45,9 +45,9 @@ namespace Telerik.Wiki
     /// Embedded template attribute which reads its description from the wiki resources.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
-    internal class WebSysTemplate : EmbeddedTemplateAttribute
+    internal class WebSysTemplateAttribute : EmbeddedTemplateAttribute
     {
-        public WebSysTemplate(string resourceName, string description, string defaultExtPaht, bool isFrontEnd, string lastModified)
+        public WebSysTemplateAttribute(string resourceName, string description, string defaultExtPaht, bool isFrontEnd, string lastModified)
             : base(resourceName, description, defaultExtPaht, isFrontEnd, lastModified)
         {
         }

@@ -8,11 +8,9 @@ using Telerik.Wiki.Configuration;
 using System.Globalization;
 using Telerik.Cms.Search;
 using Telerik.Cms;
-using Telerik.Cms.Versioning;
 using Telerik.Security;
 using System.Web;
 using Telerik.Security.Configuration;
-using Telerik.Security.Data;
 using System.Collections;
 using Telerik.Wiki.WebControls;
 

@@ -6,7 +6,6 @@ using Telerik.Cms;
 using Telerik.Cms.Engine;
 using Telerik.Security;
 using Telerik.Security.Permissions;
-using Telerik.Security.Permissions.Providers;
 using Telerik.Wiki.Configuration;
 using Telerik.Wiki.Resources;
 using Telerik.Wiki.Security;
@@ -110,12 +109,12 @@ namespace Telerik.Wiki
 
       public WikiItemPermissions GetPermissions(Guid objectID)
       {
-         return new WikiItemPermissions(objectID, Permissions);
+         return new WikiItemPermissions(objectID, Permissions) { WikiManager = this };
       }
 
       public WikiItemPermissions GetPermissions(IWiki wiki)
       {
-         return new WikiItemPermissions(wiki, Permissions);
+         return new WikiItemPermissions(wiki, Permissions) { WikiManager = this };
       }
 
       public WikiGlobalPermission GetPermission()

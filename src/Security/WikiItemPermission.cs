@@ -21,7 +21,7 @@ namespace Telerik.Wiki.Security
 		/// <param name="wiki">The wiki.</param>
 		/// <param name="parent">The parent.</param>
 		public WikiItemPermission(IWiki wiki, ISecuredBase parent, int requiredRights)
-			: base(new WikiItemPermissions(wiki.ID, parent), requiredRights)
+			: base(new WikiItemPermissions(wiki, parent), requiredRights)
 		{
 			this.wiki = wiki;
 		}

@@ -9,7 +9,6 @@ namespace Telerik.Wiki.WebControls
     using System.Web.UI.WebControls;
     using Telerik.Cms.Web.UI;
     using Telerik.Wiki.Resources;
-    using G = Telerik.Data.Generic;
     using Telerik.Wiki.Security;
     using Telerik.Cms.Engine;
     using Telerik.Web.UI;

@@ -9,7 +9,6 @@ using Telerik.Wiki.Resources;
 
 using Telerik.Cms.Web.UI;
 using Telerik.Framework.Search;
-using Telerik.Wiki.Configuration.Xml;
 using Telerik.Wiki.Security;
 using Telerik.Wiki.Data;
 using Telerik.Wiki.Configuration;

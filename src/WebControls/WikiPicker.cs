@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Reflection;
 
 using Telerik.Cms.Engine;
-using Telerik.Cms.Engine.Data;
 using Telerik.Cms.Web;
 using Telerik.Cms.Web.UI;
 using Telerik.Framework.Web;

@@ -10,7 +10,6 @@ using System.Web.UI.WebControls;
 using Telerik.Framework.Web.Design;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Engine.WebControls;
-using Telerik.Cms.Engine.WebControls.Administration;
 using Telerik.Cms.Engine.WebControls.Admin;
 using Telerik.Cms.Engine.ContentViewFiltering;
 using Telerik.Cms.Web;
@@ -22,9 +21,7 @@ using Telerik.Versioning.WebControls;
 using Telerik.Web;
 using Telerik.Web.UI;
 using Telerik.Wiki.WebControls.Search;
-using Telerik.Wiki.WebControls.Search.Admin;
 
-using ContentSearch = Telerik.Cms.Engine.WebControls.Search;
 
 namespace Telerik.Wiki.WebControls
 {

@@ -8,7 +8,6 @@ namespace Telerik.Wiki.WebControls.Admin
 	using Telerik.Cms.Web.UI;
 	using Telerik.Security;
 	using Telerik.Security.Permissions;
-	using Telerik.Security.WebControls;
 	using Telerik.Wiki.Security;
 
 	/// <summary>

@@ -6,7 +6,6 @@ using Telerik.Personalization;
 using Telerik.Security;
 using Telerik.Security.Configuration;
 using Telerik.Security.Permissions;
-using Telerik.Web.Ui.Widgets.Admin.CmsAdmin;
 using Telerik.Wiki.Configuration;
 using Telerik.Wiki.Resources;
 using Telerik.Wiki.Security;

@@ -8,7 +8,6 @@ namespace Telerik.Wiki.WebControls.Admin
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
-    using G = Telerik.Data.Generic;
     using Telerik.Wiki;
     using Telerik.Wiki.Resources;
     using SecurityPermissions = Telerik.Security.Permissions;
@@ -16,10 +15,7 @@ namespace Telerik.Wiki.WebControls.Admin
     using Telerik.Wiki.Security;
     using Telerik.Web.UI;
     using Telerik.Security.Permissions;
-    using PersonalizationUI = Telerik.Wiki.Personalization.UI;
-    using Telerik.Wiki.Personalization;
     using Telerik.Cms.Engine;
-    using Telerik.Wiki.ContentLocations;
     #endregion // Using directives
 
 

@@ -6,7 +6,6 @@ namespace Telerik.Wiki.WebControls.Design
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using Telerik.Cms.Web.UI;
-    using Telerik.Cms.Web.UI.Fields;
     using Telerik.Wiki.WebControls;
     using Telerik.Cms.Engine.WebControls.Design;
 	#endregion

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls;
 using Telerik.Cms.Engine;
 using Telerik.Cms.Web.UI;
-using Telerik.Framework.Data;
 using Telerik.Framework;
 using Telerik.Cms.Web;
 using System.ComponentModel;
