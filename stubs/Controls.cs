@@ -141,11 +141,12 @@ namespace Telerik.Web.UI
 
         public RadPageView FindPageViewByID(string id) { return PageViews.FirstOrDefault(p => p.ID == id); }
 
-        protected override void RenderContents(HtmlTextWriter writer)
+        protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             IList<RadPageView> views = PageViews;
-            if (SelectedIndex >= 0 && SelectedIndex < views.Count)
-                views[SelectedIndex].RenderControl(writer);
+            for (int i = 0; i < views.Count; i++)
+                views[i].Visible = i == SelectedIndex;
         }
     }
 

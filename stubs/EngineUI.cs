@@ -133,8 +133,8 @@ namespace Telerik.Cms.Engine.WebControls
                 IContent item = itemId == Guid.Empty ? null : Manager.GetContent(itemId);
                 if (item != null)
                 {
-                    SetSingleItemContent(item);
                     Controls.Add(singleContainer);
+                    SetSingleItemContent(item);
                 }
                 return;
             }
@@ -188,11 +188,19 @@ namespace Telerik.Cms.Engine.WebControls
             }
         }
 
+        /// <summary>Fills the "Content" control and points the "fullContent1".."fullContent5" links at the item.</summary>
         protected virtual void SetItemContent(Control itemContainer, IContent contentItem)
         {
             ITextControl text = FindContentViewControl("Content", itemContainer) as ITextControl;
             if (text != null)
                 text.Text = Convert.ToString(contentItem.Content);
+            string page = string.IsNullOrEmpty(SingleItemUrl) ? Context.Request.Path : ResolveUrl(SingleItemUrl);
+            for (int i = 1; i < 6; i++)
+            {
+                HyperLink link = FindContentViewControl("fullContent" + i, itemContainer) as HyperLink;
+                if (link != null)
+                    link.NavigateUrl = page.Replace(".aspx", string.Empty) + Manager.Provider.GetContentUrl(contentItem);
+            }
         }
 
         protected virtual void SetSingleItemContent(IContent item)
@@ -209,15 +217,7 @@ namespace Telerik.Cms.Engine.WebControls
 
         protected Control FindContentViewControl(string id, Control container)
         {
-            if (container.ID == id)
-                return container;
-            foreach (Control child in container.Controls)
-            {
-                Control found = FindContentViewControl(id, child);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return container.ID == id ? container : GenericContainer.Find<Control>(container, id);
         }
     }
 

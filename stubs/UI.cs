@@ -12,7 +12,7 @@ using Telerik.Framework.Web;
 
 namespace Telerik.Cms.Web.UI
 {
-    /// <summary>Holds a template's controls and finds them by ID.</summary>
+    /// <summary>Holds a template's controls and finds them by ID, as FindControl does: not inside naming containers other than the loaded template itself.</summary>
     public class GenericContainer : Control, INamingContainer
     {
         public T GetControl<T>(string id, bool required) where T : class
@@ -28,12 +28,14 @@ namespace Telerik.Cms.Web.UI
             return Find<T>(this, null);
         }
 
-        private static T Find<T>(Control parent, string id) where T : class
+        internal static T Find<T>(Control parent, string id) where T : class
         {
             foreach (Control child in parent.Controls)
             {
                 if ((id == null || child.ID == id) && child is T)
                     return child as T;
+                if (child is INamingContainer && !(child is UserControl))
+                    continue;
                 T found = Find<T>(child, id);
                 if (found != null)
                     return found;

@@ -166,7 +166,18 @@ namespace Telerik.Web
                 }
             }
             application.BeginRequest += (sender, e) => Route(((HttpApplication)sender).Context);
+            // Once the page's handler is made, the request shows its own URL again, so that the
+            // page's links and form post back to the content URL.
+            application.PostMapRequestHandler += (sender, e) =>
+            {
+                HttpContext context = ((HttpApplication)sender).Context;
+                string original = context.Items[OriginalPathKey] as string;
+                if (original != null)
+                    context.RewritePath(original, string.Empty, context.Request.QueryString.ToString(), true);
+            };
         }
+
+        private const string OriginalPathKey = "Telerik.Web.CmsHttpModule.OriginalPath";
 
         private static void Route(HttpContext context)
         {
@@ -182,6 +193,7 @@ namespace Telerik.Web
                 if (provider.GetContent(id) != null)
                 {
                     context.Items[provider.ContentItemKey] = new UrlRewriteData(id);
+                    context.Items[OriginalPathKey] = context.Request.Path;
                     context.RewritePath(path.Substring(0, slash) + ".aspx", null, context.Request.QueryString.ToString());
                     return;
                 }

@@ -414,9 +414,8 @@ namespace Telerik.Wiki.WebControls
 
             List<IMetaSearchInfo> searchInfo = new List<IMetaSearchInfo>();
             searchInfo.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Name", wikiPage, SearchCondition.Equals));
-            // The search matches pages with this name whose Wiki field is NotEquals to the given
-            // wiki.
-            searchInfo.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Wiki", wikiName, SearchCondition.NotEquals));
+            // The search matches pages with this name in the given wiki.
+            searchInfo.Add(new MetaSearchInfo(MetaValueTypes.ShortText, "Wiki", wikiName, SearchCondition.Equals));
 
             IList contentList = WikiManager.Content.GetContent(searchInfo.ToArray());
             return (contentList != null && contentList.Count > 0);

@@ -1,0 +1,13 @@
+<%@ Page Language="C#" %>
+<%@ Register TagPrefix="wiki" Namespace="Telerik.Wiki.WebControls" Assembly="Telerik.Wiki" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title>Wiki</title></head>
+<body>
+    <form id="form1" runat="server">
+        <p><a href="<%= ResolveUrl("~/Wikis.aspx") %>">All wikis</a> | <asp:LoginName runat="server" /> <asp:LoginStatus runat="server" /></p>
+        <wiki:WikiAdmin ID="wikiAdmin" runat="server" AllowCreateWiki="true" SingleItemUrl="~/Default.aspx" />
+        <wiki:WikiView ID="wikiView" runat="server" SingleItemUrl="~/Default.aspx" />
+    </form>
+</body>
+</html>

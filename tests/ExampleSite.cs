@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using Xunit;
+
+namespace Telerik.Wiki.Tests
+{
+   /// <summary>
+   /// Starts the example site with example/run, on a port of its own, and stops what it started.
+   /// </summary>
+   public sealed class ExampleSite : IDisposable
+   {
+      private readonly Process process;
+
+      public ExampleSite()
+      {
+         string root = AppDomain.CurrentDomain.BaseDirectory;
+         while (!File.Exists(Path.Combine(root, "example", "run")))
+         {
+            root = Path.GetDirectoryName(root.TrimEnd('/'));
+         }
+         int port = 18000 + new Random().Next(1000);
+         BaseUrl = "http://127.0.0.1:" + port;
+         var start = new ProcessStartInfo("bash", Path.Combine(root, "example", "run"))
+         {
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+         };
+         start.EnvironmentVariables["PORT"] = port.ToString();
+         process = Process.Start(start);
+         process.OutputDataReceived += (s, e) => { };
+         process.ErrorDataReceived += (s, e) => { };
+         process.BeginOutputReadLine();
+         process.BeginErrorReadLine();
+
+         for (DateTime end = DateTime.Now.AddMinutes(3); ; Thread.Sleep(500))
+         {
+            try
+            {
+               if (new Browser(this).Get("/Login.aspx").Contains("<form"))
+               {
+                  return;
+               }
+            }
+            catch (AggregateException) when (DateTime.Now < end && !process.HasExited)
+            {
+            }
+         }
+      }
+
+      public string BaseUrl { get; private set; }
+
+      public void Dispose()
+      {
+         Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+         process.WaitForExit(30000);
+      }
+   }
+
+   [CollectionDefinition("example site")]
+   public class ExampleSiteCollection : ICollectionFixture<ExampleSite>
+   {
+   }
+
+   /// <summary>
+   /// A visitor of the example site: follows redirects, keeps its sign-in cookie and posts the
+   /// page's form as a browser does when a button is pressed.
+   /// </summary>
+   public class Browser
+   {
+      private readonly HttpClient client;
+      private readonly ExampleSite site;
+
+      public Browser(ExampleSite site)
+      {
+         this.site = site;
+         client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+      }
+
+      public string Url { get; private set; }
+
+      public string Html { get; private set; }
+
+      public string Get(string url)
+      {
+         return Send(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(site.BaseUrl), url)));
+      }
+
+      /// <summary>Posts the form with the fields whose IDs end as given, pressing the button.</summary>
+      public string Post(string button, params string[] idsAndValues)
+      {
+         var form = new Dictionary<string, string>();
+         foreach (Match input in Regex.Matches(Html, "<input ([^>]*)>"))
+         {
+            string type = Attribute(input.Value, "type");
+            if ((type == "hidden" || type == "text" || type == "password") || (type == "checkbox" && input.Value.Contains("checked")))
+            {
+               form[Attribute(input.Value, "name")] = HttpUtility.HtmlDecode(Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : string.Empty));
+            }
+         }
+         foreach (Match select in Regex.Matches(Html, "<select [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+         {
+            Match selected = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+            form[select.Groups[1].Value] = HttpUtility.HtmlDecode(selected.Success ? selected.Groups[1].Value : string.Empty);
+         }
+         foreach (Match area in Regex.Matches(Html, "<textarea [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+         {
+            form[area.Groups[1].Value] = HttpUtility.HtmlDecode(area.Groups[2].Value);
+         }
+         for (int i = 0; i < idsAndValues.Length; i += 2)
+         {
+            form[NameOf(idsAndValues[i])] = idsAndValues[i + 1];
+         }
+         form[NameOf(button)] = "x";
+         string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
+         return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(Url), action)) { Content = new FormUrlEncodedContent(form) });
+      }
+
+      public void SignIn(string user)
+      {
+         Get("/Login.aspx");
+         Post("LoginButton", "UserName", user, "Password", user);
+      }
+
+      public string TextOf(string id)
+      {
+         Match element = Regex.Match(Html, "<(\\w+) [^>]*id=\"[^\"]*" + id + "\"[^>]*>(.*?)</\\1>", RegexOptions.Singleline);
+         return element.Success ? HttpUtility.HtmlDecode(Regex.Replace(element.Groups[2].Value, "<[^>]+>", string.Empty)).Trim() : null;
+      }
+
+      private string NameOf(string id)
+      {
+         Match input = Regex.Match(Html, "<(input|textarea|select) [^>]*id=\"[^\"]*" + id + "\"[^>]*>");
+         Assert.True(input.Success, "no field " + id + " on " + Url);
+         return Attribute(input.Value, "name");
+      }
+
+      private static string Attribute(string element, string name)
+      {
+         Match value = Regex.Match(element, "\\b" + name + "=\"([^\"]*)\"");
+         return value.Success ? value.Groups[1].Value : null;
+      }
+
+      private string Send(HttpRequestMessage request)
+      {
+         HttpResponseMessage response = client.SendAsync(request).Result;
+         Url = response.RequestMessage.RequestUri.ToString();
+         Html = response.Content.ReadAsStringAsync().Result;
+         Assert.True(response.IsSuccessStatusCode, Url + ": " + (int)response.StatusCode + " " + Regex.Replace(Html, "<[^>]+>", " "));
+         return Html;
+      }
+   }
+}
