@@ -5,6 +5,14 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+   [AttributeUsage(AttributeTargets.Method)]
+   internal sealed class ModuleInitializerAttribute : Attribute
+   {
+   }
+}
+
 namespace Telerik.Wiki.Tests
 {
    /// <summary>
@@ -13,11 +21,12 @@ namespace Telerik.Wiki.Tests
    internal static class Users
    {
       /// <summary>
-      /// The configuration is read before the first RolePrincipal is made, as the host reads it at
-      /// start: under Mono, System.Web's role classes put the web configuration system in place of
-      /// the application's configuration file.
+      /// Runs as the test assembly loads, before any test: the configuration is read before
+      /// anything of System.Web is used, as the host reads it at start. Under Mono, System.Web
+      /// puts the web configuration system in place of the application's configuration file.
       /// </summary>
-      static Users()
+      [System.Runtime.CompilerServices.ModuleInitializer]
+      internal static void ReadConfiguration()
       {
          // The tests' AppDomain stands for an application at the site's root, as the host's is.
          System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
