@@ -374,7 +374,7 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>
-    /// The grid: one table row a data item, made from its ItemTemplate, with a numeric pager.
+    /// The grid: one table row a data item, made from its ItemTemplate, with a pager of links.
     /// Paging goes through the data source's paging arguments.
     /// </summary>
     [ParseChildren(true), PersistChildren(false)]
@@ -393,10 +393,14 @@ namespace Telerik.Web.UI
             set { ViewState["PageSize"] = value; }
         }
 
+        /// <summary>The page shown, from the "page" query string entry (1 for the first).</summary>
         public int CurrentPageIndex
         {
-            get { return (int?)ViewState["CurrentPageIndex"] ?? 0; }
-            set { ViewState["CurrentPageIndex"] = value; }
+            get
+            {
+                int page;
+                return Page != null && int.TryParse(Page.Request.QueryString["page"], out page) && page > 1 ? page - 1 : 0;
+            }
         }
 
         public int PageCount
@@ -484,27 +488,17 @@ namespace Telerik.Web.UI
             }
             if (PageCount > 1)
             {
+                string url = Telerik.Framework.Web.ControlUtils.RemoveQueryStringKey(Page.Request.RawUrl, "page");
+                url += url.Contains("?") ? "&page=" : "?page=";
                 writer.Write("<tr><td class=\"pager\">");
                 for (int i = 0; i < PageCount; i++)
                 {
                     if (i == CurrentPageIndex)
                         writer.Write("<span>{0}</span> ", i + 1);
                     else
-                        writer.Write("<a href=\"{0}\">{1}</a> ", Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()), i + 1);
+                        writer.Write("<a href=\"{0}{1}\">{1}</a> ", HttpUtility.HtmlAttributeEncode(url), i + 1);
                 }
                 writer.Write("</td></tr>");
-            }
-        }
-
-        protected override void OnInit(EventArgs e)
-        {
-            base.OnInit(e);
-            string target = Page != null ? Page.Request.Form["__EVENTTARGET"] : null;
-            int page;
-            if (target == UniqueID && int.TryParse(Page.Request.Form["__EVENTARGUMENT"], out page))
-            {
-                CurrentPageIndex = page;
-                RequiresDataBinding = true;
             }
         }
     }

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -155,6 +156,16 @@ namespace Telerik.Cms.Engine.WebControls
                 };
                 repeater.DataSource = CreateDataSource();
                 repeater.DataBind();
+            }
+            int pages = (SelectContentCount() + GetPageSize() - 1) / GetPageSize();
+            if (pages > 1)
+            {
+                string url = ControlUtils.RemoveQueryStringKey(Context.Request.RawUrl, "page");
+                url += url.Contains("?") ? "&page=" : "?page=";
+                StringBuilder pager = new StringBuilder("<p class=\"pager\">");
+                for (int i = 1; i <= pages; i++)
+                    pager.AppendFormat(" <a href=\"{0}{1}\">{1}</a>", HttpUtility.HtmlAttributeEncode(url), i);
+                Controls.Add(new LiteralControl(pager.Append("</p>").ToString()));
             }
         }
 
@@ -313,13 +324,31 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         }
     }
 
+    /// <summary>Lists the provider's categories in the template's repeater.</summary>
     public class CategoriesView<THost> : ViewModeControl<THost> where THost : Control, IGenericContentHost
     {
+        protected override void InitializeControls(Control viewContainer)
+        {
+            base.InitializeControls(viewContainer);
+            Repeater list = Container.GetControl<Repeater>();
+            list.DataSource = Host.Manager.GetCategories();
+            list.DataBind();
+        }
+
         protected virtual void RedirectOnOpenContent(string filterExpr) { }
     }
 
+    /// <summary>Lists the provider's tags in the template's repeater.</summary>
     public class TagsView<THost> : ViewModeControl<THost> where THost : Control, IGenericContentHost
     {
+        protected override void InitializeControls(Control viewContainer)
+        {
+            base.InitializeControls(viewContainer);
+            Repeater list = Container.GetControl<Repeater>();
+            list.DataSource = Host.Manager.GetTags(null, null, false);
+            list.DataBind();
+        }
+
         protected virtual void RedirectOnOpenContent(string filterExpr) { }
         protected virtual void OpenContent(Guid tagId) { }
     }

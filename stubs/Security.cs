@@ -29,6 +29,15 @@ namespace Telerik.Security.Configuration
         [ConfigurationProperty("unrestrictedRoles", DefaultValue = "")]
         public string UnrestrictedRoles { get { return (string)this["unrestrictedRoles"]; } }
 
+        /// <summary>Every role of the site, those without users (such as the anonymous role) too.</summary>
+        [ConfigurationProperty("roles", DefaultValue = "")]
+        public string Roles { get { return (string)this["roles"]; } }
+
+        public string[] RoleNames
+        {
+            get { return Roles.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim()).ToArray(); }
+        }
+
         [ConfigurationProperty("users")]
         public UserElementCollection Users { get { return (UserElementCollection)this["users"]; } }
 
@@ -141,7 +150,7 @@ namespace Telerik.Security
     {
         public override string[] GetRolesForUser(string username) { return UserManager.GetRolesForUser(username); }
         public override bool IsUserInRole(string username, string roleName) { return GetRolesForUser(username).Contains(roleName, StringComparer.OrdinalIgnoreCase); }
-        public override string[] GetAllRoles() { return SecuritySection.Current.Users.Cast<UserElement>().SelectMany(u => UserManager.GetRolesForUser(u.Name)).Distinct().ToArray(); }
+        public override string[] GetAllRoles() { return SecuritySection.Current.RoleNames; }
         public override bool RoleExists(string roleName) { return GetAllRoles().Contains(roleName); }
         public override string ApplicationName { get; set; }
         public override void AddUsersToRoles(string[] usernames, string[] roleNames) { throw new NotSupportedException(); }

@@ -5,10 +5,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Resources;
+using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Framework.Web;
+using Telerik.Security.Permissions;
 
 namespace Telerik.Cms.Web.UI
 {
@@ -176,46 +178,143 @@ namespace Telerik.Cms.Web.UI
         public Telerik.Security.Permissions.ISecuredBase SecuredObject { get; set; }
     }
 
-    /// <summary>The rights of each role on a secured object, as check boxes.</summary>
+    /// <summary>
+    /// The rights of each role of the site on a secured object, as a grid of check boxes, with an
+    /// "inherit" check box for an object that has a parent. Saving raises Updating, stores the
+    /// rights (or the inheritance) and raises Changed.
+    /// </summary>
     public class PermissionSet : CompositeControl
     {
+        private static readonly string[] RightNames = { "View", "Create", "Modify", "Delete", "ChangePermissions" };
+        private static readonly int[] RightValues = { CrudRights.View, CrudRights.Create, CrudRights.Modify, CrudRights.Delete, CrudRights.ChangePermissions };
+
         public object Item { get; set; }
         public object DataSource { get; set; }
         public event CancelEventHandler Updating;
         public event EventHandler Changed;
         public event EventHandler<SecuredObjectEventArgs> NeedDataSource;
 
-        protected bool OnUpdating()
+        private string[] Roles { get { return Telerik.Security.Configuration.SecuritySection.Current.RoleNames; } }
+
+        private ISecuredBase Secured
         {
+            get
+            {
+                ISecuredBase secured = (DataSource as IEnumerable ?? new object[0]).OfType<ISecuredBase>().FirstOrDefault() ?? Item as ISecuredBase;
+                if (secured == null && NeedDataSource != null)
+                {
+                    SecuredObjectEventArgs e = new SecuredObjectEventArgs();
+                    NeedDataSource(this, e);
+                    secured = e.SecuredObject;
+                }
+                return secured;
+            }
+        }
+
+        protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            Controls.Add(new CheckBox { ID = "inherit", Text = "Inherit the rights of the parent" });
+            Table table = new Table { ID = "rights" };
+            TableRow header = new TableRow();
+            header.Cells.Add(new TableHeaderCell { Text = "Role" });
+            foreach (string right in RightNames)
+                header.Cells.Add(new TableHeaderCell { Text = right });
+            table.Rows.Add(header);
+            for (int r = 0; r < Roles.Length; r++)
+            {
+                TableRow row = new TableRow();
+                row.Cells.Add(new TableCell { Text = HttpUtility.HtmlEncode(Roles[r]) });
+                for (int i = 0; i < RightNames.Length; i++)
+                {
+                    TableCell cell = new TableCell();
+                    cell.Controls.Add(new CheckBox { ID = "role" + r + RightNames[i] });
+                    row.Cells.Add(cell);
+                }
+                table.Rows.Add(row);
+            }
+            Controls.Add(table);
+            Button save = new Button { ID = "save", Text = "Save" };
+            save.Click += (sender, e) => Save();
+            Controls.Add(save);
+        }
+
+        private CheckBox Box(int role, int right) { return (CheckBox)FindControl("role" + role + RightNames[right]); }
+
+        private void Save()
+        {
+            ISecuredBase secured = Secured;
             CancelEventArgs e = new CancelEventArgs();
             if (Updating != null)
                 Updating(this, e);
-            return !e.Cancel;
-        }
-
-        protected void OnChanged()
-        {
+            if (secured == null || e.Cancel)
+                return;
+            CheckBox inherit = (CheckBox)FindControl("inherit");
+            if (secured.Parent != null && inherit.Checked != secured.InheritsPermissions)
+            {
+                if (inherit.Checked)
+                    secured.SetInheritance();
+                else
+                    secured.BreakInheritance(false);
+            }
+            else if (!secured.InheritsPermissions || secured.Parent == null)
+            {
+                for (int r = 0; r < Roles.Length; r++)
+                {
+                    int rights = 0;
+                    for (int i = 0; i < RightNames.Length; i++)
+                        rights |= Box(r, i).Checked ? RightValues[i] : 0;
+                    PermissionManager.Default.SetRights(secured, Roles[r], rights);
+                }
+            }
             if (Changed != null)
                 Changed(this, EventArgs.Empty);
         }
 
-        protected Telerik.Security.Permissions.ISecuredBase OnNeedDataSource()
+        protected override void OnPreRender(EventArgs e)
         {
-            SecuredObjectEventArgs e = new SecuredObjectEventArgs();
-            if (NeedDataSource != null)
-                NeedDataSource(this, e);
-            return e.SecuredObject;
+            base.OnPreRender(e);
+            EnsureChildControls();
+            ISecuredBase secured = Secured;
+            CheckBox inherit = (CheckBox)FindControl("inherit");
+            inherit.Visible = secured != null && secured.Parent != null;
+            inherit.Checked = secured != null && secured.InheritsPermissions;
+            inherit.Enabled = Enabled;
+            for (int r = 0; r < Roles.Length; r++)
+            {
+                int rights = secured == null ? 0 : PermissionManager.Default.GetRights(secured, Roles[r]);
+                for (int i = 0; i < RightNames.Length; i++)
+                {
+                    Box(r, i).Checked = (rights & RightValues[i]) != 0;
+                    Box(r, i).Enabled = Enabled && !(secured != null && secured.Parent != null && secured.InheritsPermissions);
+                }
+            }
+            FindControl("save").Visible = Enabled;
         }
     }
 
     /// <summary>
     /// A back-end view. A view with views of its own shows one of them, chosen by the "view" query
-    /// string entry (the path of view names from the control panel); the other views show their
-    /// layout template.
+    /// string entry (the path of view names from the control panel), with a menu of them at the
+    /// control panel; the other views show their layout template. "Param" carries the item.
     /// </summary>
-    public class ViewModeControl<THost> : CompositeControl where THost : Control
+    internal interface IHostedView
     {
-        private readonly List<KeyValuePair<string, Type>> views = new List<KeyValuePair<string, Type>>();
+        bool IsHostedView { get; set; }
+    }
+
+    public class ViewModeControl<THost> : CompositeControl, IHostedView where THost : Control
+    {
+        private class ViewInfo
+        {
+            public string Name;
+            public Type Type;
+            public string Title;
+        }
+
+        private readonly List<ViewInfo> views = new List<ViewInfo>();
         private string title;
 
         public virtual string Title
@@ -259,7 +358,7 @@ namespace Telerik.Cms.Web.UI
         }
 
         /// <summary>Set on a view that a host made; the control panel itself is none.</summary>
-        public bool IsHostedView { get; private set; }
+        public bool IsHostedView { get; set; }
 
         /// <summary>The view names from the control panel down to this control.</summary>
         protected string ViewPath
@@ -269,8 +368,7 @@ namespace Telerik.Cms.Web.UI
                 List<string> names = new List<string>();
                 for (Control c = this; c != null; c = c.Parent)
                 {
-                    System.Reflection.PropertyInfo hosted = c.GetType().GetProperty("IsHostedView");
-                    if (hosted != null && (bool)hosted.GetValue(c, null))
+                    if (c is IHostedView && ((IHostedView)c).IsHostedView)
                         names.Insert(0, c.ID);
                 }
                 return string.Join("/", names);
@@ -283,7 +381,12 @@ namespace Telerik.Cms.Web.UI
 
         protected void AddView<TView>(string name, string titleKey, string descriptionKey, string permission, ResourceManager resources) where TView : Control
         {
-            views.Add(new KeyValuePair<string, Type>(name ?? typeof(TView).Name, typeof(TView)));
+            views.Add(new ViewInfo
+            {
+                Name = name ?? typeof(TView).Name,
+                Type = typeof(TView),
+                Title = resources != null && titleKey != null ? resources.GetString(titleKey) ?? titleKey : typeof(TView).Name
+            });
         }
 
         protected void AddView<TView>() where TView : Control
@@ -301,18 +404,26 @@ namespace Telerik.Cms.Web.UI
                 string[] path = (Context.Request.QueryString["view"] ?? string.Empty).Split('/');
                 int depth = ViewPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Length;
                 string wanted = depth < path.Length ? path[depth] : null;
-                KeyValuePair<string, Type> view = views.FirstOrDefault(v => v.Key == wanted);
-                if (view.Value == null)
-                    view = views[0];
-                Control control = (Control)Activator.CreateInstance(view.Value);
-                control.ID = view.Key;
-                control.GetType().GetProperty("IsHostedView").SetValue(control, true, null);
+                ViewInfo view = views.FirstOrDefault(v => v.Name == wanted) ?? views[0];
+                if (!IsHostedView)
+                {
+                    BulletedList menu = new BulletedList { ID = "views", DisplayMode = BulletedListDisplayMode.HyperLink, CssClass = "views" };
+                    foreach (ViewInfo item in views)
+                        menu.Items.Add(new ListItem(item.Title, Command(item.Name, null, null)));
+                    Controls.Add(menu);
+                }
+                Control control = (Control)Activator.CreateInstance(view.Type);
+                control.ID = view.Name;
+                ((IHostedView)control).IsHostedView = true;
                 Controls.Add(control);
                 return;
             }
             Container = new GenericContainer();
             ControlUtils.GetTemplate(LayoutTemplatePath, LayoutTemplateName, GetType(), LocalizationAssemblyInfo, GetType(), AdditionalTemplateKey).InstantiateIn(Container);
             Controls.Add(Container);
+            string message = Context.Request.QueryString["Message"];
+            if (!string.IsNullOrEmpty(message))
+                Controls.AddAt(0, new MessageControl { Message = message, Mode = MessageMode.Success });
             InitializeControls(Container);
         }
 
@@ -320,9 +431,13 @@ namespace Telerik.Cms.Web.UI
         {
         }
 
+        /// <summary>A URL of this page that opens the view at the path, for the provider shown now.</summary>
         private string Command(string path, string param, string message)
         {
             string url = Context.Request.Path + "?view=" + HttpUtility.UrlEncode(path);
+            string provider = Context.Request.QueryString["provider"];
+            if (!string.IsNullOrEmpty(provider))
+                url += "&provider=" + HttpUtility.UrlEncode(provider);
             if (!string.IsNullOrEmpty(param))
                 url += "&Param=" + HttpUtility.UrlEncode(param);
             if (!string.IsNullOrEmpty(message))
@@ -349,6 +464,7 @@ namespace Telerik.Cms.Web.UI
             return Command(HostPath + typeof(TView).Name, param, message);
         }
 
+        /// <summary>Opens a view of the control panel's own views.</summary>
         protected string CreateRootViewCommand(Type rootType, Type viewType)
         {
             return Command(viewType.Name, null, null);
@@ -365,10 +481,27 @@ namespace Telerik.Cms.Web.UI.Backend
 {
     using Telerik.Cms.Web.UI;
 
-    /// <summary>A control panel with a choice of content provider.</summary>
+    /// <summary>A control panel with a choice of content provider, shown when there are several.</summary>
     public class ProviderControlPanel<THost> : ViewModeControl<THost> where THost : Control
     {
         public virtual string ProviderSelectorPanelTitle { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (Telerik.Cms.Engine.ContentManager.Providers.Count > 1)
+            {
+                StringBuilder selector = new StringBuilder("<h2>" + HttpUtility.HtmlEncode(ProviderSelectorPanelTitle) + "</h2><ul class=\"providers\">");
+                foreach (string name in Telerik.Cms.Engine.ContentManager.Providers.Keys)
+                {
+                    if (name == ProviderName)
+                        selector.AppendFormat("<li class=\"selected\">{0}</li>", HttpUtility.HtmlEncode(name));
+                    else
+                        selector.AppendFormat("<li><a href=\"{0}?provider={1}\">{2}</a></li>", Context.Request.Path, HttpUtility.UrlEncode(name), HttpUtility.HtmlEncode(name));
+                }
+                Controls.AddAt(0, new LiteralControl(selector.Append("</ul>").ToString()));
+            }
+        }
 
         public string ProviderName
         {

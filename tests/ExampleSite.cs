@@ -49,7 +49,7 @@ namespace Telerik.Wiki.Tests
                   return;
                }
             }
-            catch (AggregateException) when (DateTime.Now < end && !process.HasExited)
+            catch (Exception) when (DateTime.Now < end && !process.HasExited)
             {
             }
          }
@@ -93,7 +93,10 @@ namespace Telerik.Wiki.Tests
          return Send(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(site.BaseUrl), url)));
       }
 
-      /// <summary>Posts the form with the fields whose IDs end as given, pressing the button.</summary>
+      /// <summary>
+      /// Posts the form with the fields whose IDs end as given, pressing the button whose ID ends
+      /// so, or following the postback link of the control whose UniqueID is given.
+      /// </summary>
       public string Post(string button, params string[] idsAndValues)
       {
          var form = new Dictionary<string, string>();
@@ -116,11 +119,33 @@ namespace Telerik.Wiki.Tests
          }
          for (int i = 0; i < idsAndValues.Length; i += 2)
          {
-            form[NameOf(idsAndValues[i])] = idsAndValues[i + 1];
+            // A null value leaves the field out, as an unticked check box is left out.
+            if (idsAndValues[i + 1] == null)
+            {
+               form.Remove(NameOf(idsAndValues[i]));
+            }
+            else
+            {
+               form[NameOf(idsAndValues[i])] = idsAndValues[i + 1];
+            }
          }
-         form[NameOf(button)] = "x";
+         if (button.Contains("$"))
+         {
+            form["__EVENTTARGET"] = button;
+         }
+         else
+         {
+            form[NameOf(button)] = "x";
+         }
          string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
          return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(Url), action)) { Content = new FormUrlEncodedContent(form) });
+      }
+
+      /// <summary>Takes over the page another visitor has open, as if it were open here.</summary>
+      public void Open(Browser other)
+      {
+         Url = other.Url;
+         Html = other.Html;
       }
 
       public void SignIn(string user)

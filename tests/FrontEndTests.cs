@@ -145,8 +145,9 @@ namespace Telerik.Wiki.Tests
       public void WikiList_ShowsTheFirstPageOfEachWiki_AndTheNameOfAWikiWithoutPages()
       {
          var admin = SignedIn("admin");
-         string full = NewName("Full");
-         string empty = NewName("Empty");
+         // The names sort first, so both wikis are on the list's first page.
+         string full = NewName("0Full");
+         string empty = NewName("0Empty");
          string home = CreateWiki(admin, full);
          CreateWiki(admin, empty);
          admin.Get(admin.Url + "?wikimode=edit");
