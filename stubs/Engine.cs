@@ -122,9 +122,11 @@ namespace Telerik.Cms.Engine
         public string MimeType { get; private set; }
         public DateTime DateCreated { get; internal set; }
         public DateTime DateModified { get; internal set; }
-        public string Owner { get; private set; }
+        public string Owner { get; internal set; }
         public bool HasDynamicLinks { get { return false; } }
         public string UrlWithExtension { get { return Provider.GetContentUrl(this); } }
+
+        internal IEnumerable<string> MetaKeys { get { return meta.Keys.ToList(); } }
 
         public object GetMetaData(string key)
         {
@@ -178,6 +180,7 @@ namespace Telerik.Cms.Engine
         private readonly List<Tag> tags = new List<Tag>();
         private readonly Dictionary<Guid, List<Tag>> contentTags = new Dictionary<Guid, List<Tag>>();
         private readonly List<Comment> comments = new List<Comment>();
+        private readonly Dictionary<Guid, List<ContentItem>> versions = new Dictionary<Guid, List<ContentItem>>();
         private readonly Dictionary<string, IMetaInfo> metaKeys = new Dictionary<string, IMetaInfo>(StringComparer.OrdinalIgnoreCase);
         protected readonly object SyncRoot = new object();
 
@@ -239,7 +242,37 @@ namespace Telerik.Cms.Engine
                 item.DateCreated = items.TryGetValue(item.ID, out stored) ? stored.DateCreated : now;
                 item.DateModified = now;
                 items[item.ID] = item.Copy();
+                if (AllowVersioning)
+                {
+                    List<ContentItem> list;
+                    if (!versions.TryGetValue(item.ID, out list))
+                        versions[item.ID] = list = new List<ContentItem>();
+                    ContentItem version = item.Copy();
+                    version.Owner = SecurityManager.GetCurrentUserName();
+                    list.Add(version);
+                }
             }
+        }
+
+        /// <summary>The versions of an item, the first saved first; a version's Owner is the user who saved it.</summary>
+        public virtual IList<IContent> GetVersions(Guid id)
+        {
+            lock (SyncRoot)
+            {
+                List<ContentItem> list;
+                return versions.TryGetValue(id, out list) ? list.Select(v => (IContent)v.Copy()).ToList() : new List<IContent>();
+            }
+        }
+
+        /// <summary>Makes the item's content and meta fields those of a version, as a new version.</summary>
+        public virtual void Rollback(Guid id, int version)
+        {
+            IContent old = GetVersions(id)[version - 1];
+            ContentItem item = (ContentItem)GetContent(id);
+            item.Content = old.Content;
+            foreach (string key in ((ContentItem)old).MetaKeys)
+                item.SetMetaData(key, old.GetMetaData(key));
+            SaveContent(item);
         }
 
         public virtual void DeleteContent(Guid id)
@@ -325,6 +358,36 @@ namespace Telerik.Cms.Engine
         {
             lock (SyncRoot)
                 return comments.FirstOrDefault(c => c.ID == id);
+        }
+
+        /// <summary>The comments of an item, or of every item for Guid.Empty, the oldest first.</summary>
+        public virtual IList<Comment> GetComments(Guid parentId)
+        {
+            lock (SyncRoot)
+                return comments.Where(c => parentId == Guid.Empty || c.ParentID == parentId).OrderBy(c => c.DateCreated).ToList();
+        }
+
+        public virtual Comment CreateComment(Guid parentId)
+        {
+            return new Comment { Provider = this, ID = Guid.NewGuid(), ParentID = parentId, Visible = true };
+        }
+
+        public virtual void SaveComment(Comment comment)
+        {
+            lock (SyncRoot)
+            {
+                if (!comments.Contains(comment))
+                {
+                    comment.DateCreated = DateTime.Now;
+                    comments.Add(comment);
+                }
+            }
+        }
+
+        public virtual void DeleteComment(Guid id)
+        {
+            lock (SyncRoot)
+                comments.RemoveAll(c => c.ID == id);
         }
 
         public virtual IList GetCategories()

@@ -121,6 +121,8 @@ namespace Telerik.Cms.Engine.WebControls
 
         protected SingleItemContainer SingleContainer { get { return singleContainer; } }
 
+        internal Guid CurrentItemId { get { return itemId; } }
+
         protected virtual SingleItemContainer CreateSingleItemContainer() { return new SingleItemContainer(); }
 
         protected override void CreateChildControls()
@@ -232,14 +234,63 @@ namespace Telerik.Cms.Engine.WebControls
         }
     }
 
-    /// <summary>Lists the comments of the content item shown on the page and adds new ones.</summary>
+    /// <summary>
+    /// Lists the comments of the item that the content view around it shows (the repeater
+    /// "commentsRepeater") and adds new ones ("authorTxt", "commentTxt", "submitComment"). Under
+    /// moderation a new comment stays hidden until it is made visible in the back end.
+    /// </summary>
     public class CommentsList : SimpleControl
     {
+        public CommentsList()
+        {
+            Moderation = true;
+        }
+
         public bool Moderation { get; set; }
 
         protected virtual TextBox AuthorText
         {
             get { return Container.GetControl<TextBox>("authorTxt", true); }
+        }
+
+        protected virtual ITextControl CommentText
+        {
+            get { return Container.GetControl<ITextControl>("commentTxt", true); }
+        }
+
+        private ContentView View
+        {
+            get
+            {
+                Control view = Parent;
+                while (view != null && !(view is ContentView))
+                    view = view.Parent;
+                return (ContentView)view;
+            }
+        }
+
+        protected override void InitializeControls(Control controlContainer)
+        {
+            base.InitializeControls(controlContainer);
+            Container.GetControl<IButtonControl>("submitComment", true).Click += (sender, e) =>
+            {
+                if (string.IsNullOrEmpty(CommentText.Text) || View.CurrentItemId == Guid.Empty)
+                    return;
+                Comment comment = View.Manager.Provider.CreateComment(View.CurrentItemId);
+                comment.Author = AuthorText.Text;
+                comment.Text = CommentText.Text;
+                comment.Visible = !Moderation;
+                View.Manager.Provider.SaveComment(comment);
+                CommentText.Text = string.Empty;
+            };
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Repeater list = Container.GetControl<Repeater>("commentsRepeater", true);
+            list.DataSource = View.Manager.Provider.GetComments(View.CurrentItemId).Where(c => c.Visible);
+            list.DataBind();
         }
     }
 }

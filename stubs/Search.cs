@@ -18,21 +18,52 @@ namespace Telerik.Versioning
         bool HasDynamicLinks { get; }
     }
 
+    public class VersionData : IVersionData
+    {
+        public string Key { get; set; }
+        public object Data { get; set; }
+        public bool HasDynamicLinks { get { return false; } }
+    }
+
+    /// <summary>One saved version of an item: its content (key "Content") and meta fields.</summary>
     public class VersionItem
     {
         public int Version { get; set; }
+        public DateTime DateCreated { get; set; }
+        public string Author { get; set; }
         public IVersionData[] Data { get; set; }
     }
 
+    /// <summary>The versions that the content provider of this name keeps of each save.</summary>
     public class VersionManager
     {
-        public VersionManager(string providerName) { ProviderName = providerName; }
+        private readonly ContentProviderBase provider;
 
-        public string ProviderName { get; private set; }
+        public VersionManager(string providerName)
+        {
+            provider = ContentManager.Providers[providerName];
+        }
+
+        public IList<VersionItem> GetItems(Guid itemId)
+        {
+            return provider.GetVersions(itemId).Select((content, i) => new VersionItem
+            {
+                Version = i + 1,
+                DateCreated = content.DateModified,
+                Author = ((IOwnership)content).Owner,
+                Data = new IVersionData[] { new VersionData { Key = "Content", Data = content.Content } }
+                    .Concat(new[] { "Name", "Category" }.Select(key => new VersionData { Key = key, Data = content.GetMetaData(key) })).ToArray()
+            }).ToList();
+        }
 
         public VersionItem GetItem(Guid itemId, CultureInfo culture, int version)
         {
-            return new VersionItem { Version = version, Data = new IVersionData[0] };
+            return GetItems(itemId)[version - 1];
+        }
+
+        public void Rollback(Guid itemId, int version)
+        {
+            provider.Rollback(itemId, version);
         }
     }
 }
@@ -52,7 +83,11 @@ namespace Telerik.Versioning.WebControls
         public bool Cancel { get; set; }
     }
 
-    /// <summary>The versions of an item, with rollback.</summary>
+    /// <summary>
+    /// The versions of an item in the GridView of its layout template (data key "Version"); a
+    /// row's "rollback" button, shown when AllowRollback, restores that version.
+    /// </summary>
+    [ParseChildren(true), PersistChildren(false)]
     public class VersionList : CompositeControl
     {
         public Guid ItemId { get; set; }
@@ -63,17 +98,42 @@ namespace Telerik.Versioning.WebControls
         public event EventHandler<RollbackEventArgs> BeforeRollback;
         public event EventHandler<RollbackEventArgs> AfterRollback;
 
-        protected bool OnBeforeRollback(RollbackEventArgs e)
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateContainer(typeof(GenericContainer))]
+        public ITemplate LayoutTemplate { get; set; }
+
+        protected override void CreateChildControls()
         {
-            if (BeforeRollback != null)
-                BeforeRollback(this, e);
-            return !e.Cancel;
+            Controls.Clear();
+            if (ItemId == Guid.Empty || LayoutTemplate == null)
+                return;
+            GenericContainer container = new GenericContainer();
+            LayoutTemplate.InstantiateIn(container);
+            Controls.Add(container);
+            GridView grid = container.GetControl<GridView>();
+            grid.DataKeyNames = new[] { "Version" };
+            grid.DataSource = new VersionManager(ProviderName).GetItems(ItemId);
+            grid.DataBind();
+            foreach (GridViewRow row in grid.Rows)
+            {
+                Control rollback = row.FindControl("rollback");
+                if (rollback != null)
+                    rollback.Visible = AllowRollback;
+            }
+            grid.RowCommand += Grid_RowCommand;
         }
 
-        protected void OnAfterRollback(RollbackEventArgs e)
+        private void Grid_RowCommand(object sender, GridViewCommandEventArgs e)
         {
+            if (e.CommandName != "Rollback" || !AllowRollback)
+                return;
+            RollbackEventArgs args = new RollbackEventArgs(ItemId, int.Parse((string)e.CommandArgument));
+            if (BeforeRollback != null)
+                BeforeRollback(this, args);
+            if (args.Cancel)
+                return;
+            new VersionManager(ProviderName).Rollback(ItemId, args.Version);
             if (AfterRollback != null)
-                AfterRollback(this, e);
+                AfterRollback(this, args);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Telerik.Wiki.Tests
    [Collection("example site")]
    public class BackEndTests
    {
-      private const int Anonymous = 2, Editors = 1;
+      internal const int Anonymous = 2, Editors = 1;
       private readonly ExampleSite site;
 
       public BackEndTests(ExampleSite site)
@@ -62,7 +62,7 @@ namespace Telerik.Wiki.Tests
       }
 
       /// <summary>Sets the rights of a role in the global permissions of a provider.</summary>
-      private static void Grant(Browser admin, int role, string provider, params string[] rights)
+      internal static void Grant(Browser admin, int role, string provider, params string[] rights)
       {
          admin.Get("/Admin.aspx?provider=" + provider + "&view=PermissionsView");
          var fields = new[] { "View", "Create", "Modify", "Delete", "ChangePermissions" }

@@ -160,11 +160,20 @@ namespace Telerik.Wiki.Tests
          return element.Success ? HttpUtility.HtmlDecode(Regex.Replace(element.Groups[2].Value, "<[^>]+>", string.Empty)).Trim() : null;
       }
 
+      /// <summary>The name of the field whose ID ends so: its name ends with the same parts.</summary>
       private string NameOf(string id)
       {
-         Match input = Regex.Match(Html, "<(input|textarea|select) [^>]*id=\"[^\"]*" + id + "\"[^>]*>");
-         Assert.True(input.Success, "no field " + id + " on " + Url);
-         return Attribute(input.Value, "name");
+         string suffix = id.Replace('_', '$');
+         foreach (Match input in Regex.Matches(Html, "<(input|textarea|select) [^>]*>"))
+         {
+            string name = Attribute(input.Value, "name");
+            if (name == suffix || (name != null && name.EndsWith("$" + suffix)))
+            {
+               return name;
+            }
+         }
+         Assert.True(false, "no field " + id + " on " + Url);
+         return null;
       }
 
       private static string Attribute(string element, string name)

@@ -43,7 +43,27 @@
     <telerik:RadPageView ID="wikiHistory" runat="server">
         <h1><asp:Literal ID="Name4" runat="server" /></h1>
         <asp:Panel ID="historyContainer" runat="server">
-            <wiki:CompareVersionList ID="versionListControl" runat="server" />
+            <wiki:CompareVersionList ID="versionListControl" runat="server">
+                <LayoutTemplate>
+                    <cms:CssFileLink ID="CssFileLink1" runat="server" />
+                    <asp:GridView ID="versions" runat="server" AutoGenerateColumns="false" ShowFooter="true">
+                        <Columns>
+                            <asp:BoundField DataField="Version" HeaderText="Version" />
+                            <asp:BoundField DataField="DateCreated" HeaderText="Saved" />
+                            <asp:BoundField DataField="Author" HeaderText="By" />
+                            <asp:TemplateField HeaderText="Compare">
+                                <ItemTemplate><asp:CheckBox ID="compareVersion" runat="server" /></ItemTemplate>
+                                <FooterTemplate><asp:Button ID="compare" runat="server" CommandName="Compare" Text="Compare" /></FooterTemplate>
+                            </asp:TemplateField>
+                            <asp:TemplateField>
+                                <ItemTemplate><asp:LinkButton ID="rollback" runat="server" CommandName="Rollback" CommandArgument='<%# Eval("Version") %>' Text="Roll back to this version" /></ItemTemplate>
+                            </asp:TemplateField>
+                        </Columns>
+                    </asp:GridView>
+                    <p><asp:Label ID="versionsCompared" runat="server" /></p>
+                    <asp:Panel ID="diffContainer" runat="server" CssClass="diff"><asp:Literal ID="diffContent" runat="server" /></asp:Panel>
+                </LayoutTemplate>
+            </wiki:CompareVersionList>
         </asp:Panel>
         <asp:Panel ID="historyContainerNoPerm" runat="server" Visible="false">You do not have enough rights to see the history of this page.</asp:Panel>
     </telerik:RadPageView>
