@@ -409,6 +409,11 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         public ContentManager Manager { get { return Host.Manager; } }
     }
 
+    /// <summary>
+    /// Every comment of the provider in the grid "commentsGrid" (data key "ID"), with an edit link
+    /// ("edit"), a delete button ("delete") and a "select" check box a row; the bulk buttons
+    /// delete, show, hide or report as spam (which deletes) the selected comments.
+    /// </summary>
     public class CommentsList<THost> : ViewModeControl<THost> where THost : Control, IGenericContentHost
     {
         protected GridView CommentsGrid { get { return Container.GetControl<GridView>("commentsGrid", true); } }
@@ -417,13 +422,81 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         protected Control HideBulk { get { return Container.GetControl<Control>("hideBulk", true); } }
         protected Control ReportAsSpam { get { return Container.GetControl<Control>("reportAsSpam", true); } }
         protected virtual string GetEditCommentCommand(string commentId) { return null; }
+
+        private ContentProviderBase Provider { get { return Host.Manager.Provider; } }
+
+        protected override void InitializeControls(Control viewContainer)
+        {
+            base.InitializeControls(viewContainer);
+            CommentsGrid.DataKeyNames = new[] { "ID" };
+            CommentsGrid.RowDataBound += (sender, e) =>
+            {
+                HyperLink edit = e.Row.FindControl("edit") as HyperLink;
+                if (edit != null)
+                    edit.NavigateUrl = GetEditCommentCommand(DataBinder.Eval(e.Row.DataItem, "ID").ToString());
+            };
+            CommentsGrid.RowCommand += (sender, e) =>
+            {
+                if (e.CommandName == "DeleteComment")
+                    Provider.DeleteComment(new Guid((string)e.CommandArgument));
+            };
+            ((IButtonControl)DeleteBulk).Click += (sender, e) => ForSelected(c => Provider.DeleteComment(c.ID));
+            ((IButtonControl)ReportAsSpam).Click += (sender, e) => ForSelected(c => Provider.DeleteComment(c.ID));
+            ((IButtonControl)MakeVisibleBulk).Click += (sender, e) => ForSelected(c => c.Visible = true);
+            ((IButtonControl)HideBulk).Click += (sender, e) => ForSelected(c => c.Visible = false);
+        }
+
+        private void ForSelected(Action<Comment> action)
+        {
+            foreach (GridViewRow row in CommentsGrid.Rows)
+            {
+                CheckBox select = row.FindControl("select") as CheckBox;
+                Comment comment = (Comment)Provider.GetComment((Guid)CommentsGrid.DataKeys[row.RowIndex].Value);
+                if (select != null && select.Checked && comment != null)
+                    action(comment);
+            }
+        }
+
+        /// <summary>Bound after the postback's events, so the grid shows what they did.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            CommentsGrid.DataSource = Provider.GetComments(Guid.Empty);
+            CommentsGrid.DataBind();
+        }
     }
 
+    /// <summary>Edits the comment in "Param": its author, text and visibility.</summary>
     public class CommentsEdit<THost> : ViewModeControl<THost> where THost : Control, IGenericContentHost
     {
         protected HyperLink ParentLink { get { return Container.GetControl<HyperLink>("parentLink", true); } }
         protected virtual string GetCancelCommand() { return null; }
         protected virtual void RedirectOnSave(string message) { }
+
+        protected override void InitializeControls(Control viewContainer)
+        {
+            base.InitializeControls(viewContainer);
+            Comment comment = (Comment)Host.Manager.GetComment(ParentId);
+            TextBox author = Container.GetControl<TextBox>("author", true);
+            TextBox text = Container.GetControl<TextBox>("text", true);
+            CheckBox visible = Container.GetControl<CheckBox>("visible", true);
+            if (!Page.IsPostBack)
+            {
+                author.Text = comment.Author;
+                text.Text = comment.Text;
+                visible.Checked = comment.Visible;
+            }
+            IContent parent = comment.Parent;
+            ParentLink.Text = parent == null ? null : HttpUtility.HtmlEncode(parent.GetMetaData(Host.Manager.Provider.DefaultMetaField));
+            Container.GetControl<IButtonControl>("save", true).Click += (sender, e) =>
+            {
+                comment.Author = author.Text;
+                comment.Text = text.Text;
+                comment.Visible = visible.Checked;
+                RedirectOnSave("The comment has been saved.");
+            };
+            Container.GetControl<IButtonControl>("cancel", true).Click += (sender, e) => Context.Response.Redirect(GetCancelCommand());
+        }
     }
 
     public class CommentsPreview<THost> : ViewModeControl<THost> where THost : Control, IGenericContentHost

@@ -423,7 +423,7 @@ namespace Telerik.Cms.Web.UI
             Controls.Add(Container);
             string message = Context.Request.QueryString["Message"];
             if (!string.IsNullOrEmpty(message))
-                Controls.AddAt(0, new MessageControl { Message = message, Mode = MessageMode.Success });
+                Controls.AddAt(0, new MessageControl { ID = "hostMessage", Message = message, Mode = MessageMode.Success });
             InitializeControls(Container);
         }
 

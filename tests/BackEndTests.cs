@@ -118,21 +118,30 @@ namespace Telerik.Wiki.Tests
       }
 
       [Fact]
-      public void EditWiki_RenamesTheWikiOnItsPages()
+      public void EditWiki_KeepsItsOwnName_AndARenameReachesEveryPage()
       {
          var admin = SignedIn("admin");
          string docs = NewName("Docs");
          string manual = NewName("Manual");
-         NewWiki(admin, docs, "Guide");
+         string edit = "/Admin.aspx?view=WikiItemsView/WikiEditView&Param=" + NewWiki(admin, docs, "Guide");
+         admin.Get("/Default.aspx?wikiname=" + docs + "&wikipage=" + docs);
+         admin.Post("createPage", "wikiPage", "FAQ");
 
-         admin.Get(Link(admin, "EditCommand1"));
+         admin.Get(edit);
+         admin.Post("SaveButton1", "Description", "The guide");
+         Assert.Equal("The guide", admin.TextOf("wikiDescription"));
+
+         admin.Get(edit);
          admin.Post("SaveButton1", "Name", manual);
 
          Assert.Equal(manual, admin.TextOf("wikiName"));
-         admin.Get("/Default.aspx?wikiname=" + manual + "&wikipage=" + docs);
-         Assert.Contains("Welcome to the home page of the wiki " + docs + ".", admin.Html);
-         admin.Get("/Default.aspx?wikiname=" + docs + "&wikipage=" + docs);
-         Assert.Contains("This page does not exist yet.", admin.Html);
+         foreach (string page in new[] { docs, "FAQ" })
+         {
+            admin.Get("/Default.aspx?wikiname=" + manual + "&wikipage=" + page);
+            Assert.Contains("<h1>" + page + "</h1>", admin.Html);
+            admin.Get("/Default.aspx?wikiname=" + docs + "&wikipage=" + page);
+            Assert.Contains("This page does not exist yet.", admin.Html);
+         }
       }
 
       [Fact]
@@ -270,6 +279,37 @@ namespace Telerik.Wiki.Tests
          Assert.Contains("<li>" + category + "</li>", admin.Html);
          admin.Get("/Admin.aspx?view=WikiTagsView");
          Assert.Contains("<li>" + tag + "</li>", admin.Html);
+      }
+  
+      [Fact]
+      public void CommentsViews_ListEditHideAndDeleteTheCommentsOfPages()
+      {
+         var admin = SignedIn("admin");
+         string team = NewName("Team");
+         string text = NewName("Comment");
+         NewWiki(admin, team, "Commented");
+         admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=" + team);
+         string page = admin.Url;
+         admin.Get(page + "?wikimode=comments");
+         admin.Post("submitComment", "commentTxt", text);
+
+         admin.Get("/Admin.aspx?view=WikiCommentsView");
+         string row = Regex.Match(admin.Html, "<tr>(?:(?!</tr>).)*" + text + ".*?</tr>", RegexOptions.Singleline).Value;
+         Assert.Matches("<strong>admin</strong>: " + text + "\\s*\\(on <span[^>]*>" + team + "</span>\\)", row);
+         admin.Get(HttpUtility.HtmlDecode(Regex.Match(row, "href=\"([^\"]*)\">Edit</a>").Groups[1].Value));
+         admin.Post("save", "text", text + " edited");
+         Assert.Equal("The comment has been saved.", admin.TextOf("hostMessage"));
+
+         row = Regex.Match(admin.Html, "<tr>(?:(?!</tr>).)*" + text + ".*?</tr>", RegexOptions.Singleline).Value;
+         string rowName = Regex.Match(row, "name=\"([^\"]*)\\$select\"").Groups[1].Value;
+         admin.Post("hideBulk", rowName.Substring(rowName.LastIndexOf("$") + 1) + "_select", "on");
+         Assert.Contains(text + " edited", admin.Html);
+         admin.Get(page + "?wikimode=comments");
+         Assert.DoesNotContain(text, admin.Html);
+
+         admin.Get("/Admin.aspx?view=WikiCommentsView");
+         admin.Post(rowName + "$delete");
+         Assert.DoesNotContain(text, admin.Html);
       }
    }
 }
