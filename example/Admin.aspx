@@ -1,5 +1,6 @@
 <%@ Page Language="C#" %>
 <%@ Import Namespace="Telerik.Wiki" %>
+<%@ Register TagPrefix="search" Namespace="Telerik.Search.WebControls" Assembly="Telerik.Cms" %>
 <script runat="server">
     // The CMS back end: the module's texts and toolbox, and its control panel.
     protected override void OnInit(EventArgs e)
@@ -11,6 +12,7 @@
         toolbox.DataSource = module.Controls;
         toolbox.DataBind();
         controlPanel.Controls.Add(module.CreateControlPanel(this));
+        indexing.Module = module;
     }
 </script>
 <!DOCTYPE html>
@@ -28,6 +30,8 @@
             <FooterTemplate></ul></FooterTemplate>
         </asp:Repeater>
         <asp:PlaceHolder ID="controlPanel" runat="server" />
+        <h2>Search indexes</h2>
+        <search:IndexingAdmin ID="indexing" runat="server" />
     </form>
 </body>
 </html>

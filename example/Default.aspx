@@ -5,9 +5,9 @@
 <head runat="server"><title>Wiki</title></head>
 <body>
     <form id="form1" runat="server">
-        <p><a href="<%= ResolveUrl("~/Wikis.aspx") %>">All wikis</a> | <asp:LoginName runat="server" /> <asp:LoginStatus runat="server" /></p>
+        <p><a href="<%= ResolveUrl("~/Wikis.aspx") %>">All wikis</a> | <a href="<%= ResolveUrl("~/Search.aspx") %>">Search</a> | <asp:LoginName runat="server" /> <asp:LoginStatus runat="server" /></p>
         <wiki:WikiAdmin ID="wikiAdmin" runat="server" AllowCreateWiki="true" SingleItemUrl="~/Default.aspx" />
-        <wiki:WikiView ID="wikiView" runat="server" SingleItemUrl="~/Default.aspx" />
+        <wiki:WikiView ID="wikiView" runat="server" SingleItemUrl="~/Default.aspx" IndexCatalogue="WikiPages" />
     </form>
 </body>
 </html>

@@ -273,9 +273,24 @@ namespace Telerik.Web.UI
             }
         }
 
-        protected override void OnLoad(EventArgs e)
+        private const string RequestScript = @"function radComboRequest(box, id) {
+    var url = location.pathname + location.search + (location.search ? '&' : '?') + 'comboRequest=' + encodeURIComponent(id)
+        + '&text=' + encodeURIComponent(box.value) + (box.getAttribute('data-context') ? '&' + box.getAttribute('data-context') : '');
+    var xhr = new XMLHttpRequest();
+    xhr.onload = function () {
+        var list = document.getElementById(box.getAttribute('list'));
+        list.innerHTML = '';
+        xhr.responseText.split('\n').forEach(function (text) {
+            if (text) { var option = document.createElement('option'); option.value = text; list.appendChild(option); }
+        });
+    };
+    xhr.open('GET', url);
+    xhr.send();
+}";
+
+        /// <summary>Answers a load-on-demand request, once the owner has wired ItemsRequested.</summary>
+        private void AnswerItemsRequest()
         {
-            base.OnLoad(e);
             HttpRequest request = Context.Request;
             if (EnableLoadOnDemand && request.QueryString["comboRequest"] == UniqueID)
             {
@@ -296,12 +311,19 @@ namespace Telerik.Web.UI
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            AnswerItemsRequest();
             if (Page != null)
+            {
                 Page.RegisterRequiresPostBack(this);
+                if (EnableLoadOnDemand)
+                    Page.ClientScript.RegisterClientScriptBlock(typeof(RadComboBox), "request", RequestScript, true);
+            }
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
+            if (EnableLoadOnDemand)
+                writer.AddAttribute("oninput", "radComboRequest(this, '" + UniqueID + "')");
             writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");
             writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
             writer.AddAttribute(HtmlTextWriterAttribute.Value, Text);

@@ -128,7 +128,7 @@ namespace Telerik.Cms.Engine.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            bool single = BehaviorMode == BehaviorModes.SingleItem || BehaviorMode == BehaviorModes.ShowSingle || (BehaviorMode == BehaviorModes.AutoDetect && itemId != Guid.Empty);
+            bool single = BehaviorMode == BehaviorModes.SingleItem || (BehaviorMode == BehaviorModes.AutoDetect && itemId != Guid.Empty);
             if (single)
             {
                 singleContainer = CreateSingleItemContainer();
@@ -142,7 +142,10 @@ namespace Telerik.Cms.Engine.WebControls
                 return;
             }
             GenericContainer list = new GenericContainer();
-            ControlUtils.GetTemplate(ItemListTemplatePath, ItemListTemplateName, AssemblyInfo, null, GetType(), ProviderName).InstantiateIn(list);
+            if (string.IsNullOrEmpty(ItemListTemplatePath) && string.IsNullOrEmpty(ItemListTemplateName))
+                new DefaultListTemplate().InstantiateIn(list);
+            else
+                ControlUtils.GetTemplate(ItemListTemplatePath, ItemListTemplateName, AssemblyInfo, null, GetType(), ProviderName).InstantiateIn(list);
             Controls.Add(list);
             Repeater repeater = list.GetControl<Repeater>();
             if (repeater != null)
@@ -171,14 +174,50 @@ namespace Telerik.Cms.Engine.WebControls
             }
         }
 
+        /// <summary>A repeater of links to the items, named by their Name field.</summary>
+        private class DefaultListTemplate : ITemplate
+        {
+            private class ItemTemplate : ITemplate
+            {
+                public void InstantiateIn(Control container)
+                {
+                    HyperLink link = new HyperLink { ID = "fullContent1" };
+                    link.Controls.Add(new Literal { ID = "Name" });
+                    container.Controls.Add(new LiteralControl("<li>"));
+                    container.Controls.Add(link);
+                    container.Controls.Add(new LiteralControl("</li>"));
+                }
+            }
+
+            public void InstantiateIn(Control container)
+            {
+                container.Controls.Add(new LiteralControl("<ul>"));
+                container.Controls.Add(new Repeater { ID = "contentList", ItemTemplate = new ItemTemplate() });
+                container.Controls.Add(new LiteralControl("</ul>"));
+            }
+        }
+
+        /// <summary>The filter expression's criteria, and the tag of the "tag" query string key.</summary>
+        private IMetaSearchInfo[] Criteria()
+        {
+            List<IMetaSearchInfo> criteria = ContentFilterBuilder.Parse(FilterExpression).ToList();
+            Guid tagId;
+            if (Guid.TryParse(Context.Request.QueryString[TagItemKey], out tagId))
+            {
+                ITag tag = Manager.GetTag(tagId);
+                criteria.Add(new MetaSearchInfo(MetaValueTypes.String, "Tag", tag == null ? string.Empty : tag.TagName, SearchCondition.Equals));
+            }
+            return criteria.ToArray();
+        }
+
         protected virtual IList CreateDataSource()
         {
-            return Manager.GetContent(GetContentStartIndex(), GetPageSize(), "Name ASC", ContentFilterBuilder.Parse(FilterExpression));
+            return Manager.GetContent(GetContentStartIndex(), GetPageSize(), "Name ASC", Criteria());
         }
 
         protected virtual int SelectContentCount()
         {
-            return Manager.ContentCount(ContentFilterBuilder.Parse(FilterExpression));
+            return Manager.ContentCount(Criteria());
         }
 
         protected int GetContentStartIndex()

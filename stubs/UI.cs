@@ -147,29 +147,70 @@ namespace Telerik.Cms.Web.UI
 
     public delegate void PropertyValueChangedEventHandler(object source, PropertyValueChangedEventArgs e);
 
-    /// <summary>Opens a property editor; this stand-in's editor is a text box for the value.</summary>
+    /// <summary>
+    /// Opens a property editor. This stand-in's only editor picks a page of the site: its value
+    /// is "page id;~/page.aspx".
+    /// </summary>
     public class PropertyEditorDialog : CompositeControl
     {
         public object TypeContainer { get; set; }
         public event PropertyValueChangedEventHandler PropertyChanged;
 
+        private string PropertyName
+        {
+            get { return (string)ViewState["PropertyName"]; }
+            set { ViewState["PropertyName"] = value; }
+        }
+
         public void Show(string propertyName, string editorTypeName, object value, object component)
         {
-            if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyValueChangedEventArgs(propertyName, value));
+            PropertyName = propertyName;
+            ChildControlsCreated = false;
+        }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            if (PropertyName == null)
+                return;
+            foreach (SiteMapNode node in SiteMap.Provider.RootNode.ChildNodes)
+            {
+                LinkButton page = new LinkButton { Text = HttpUtility.HtmlEncode(node.Title), CommandArgument = node.Key + ";" + VirtualPathUtility.ToAppRelative(node.Url) };
+                page.Command += (sender, e) =>
+                {
+                    if (PropertyChanged != null)
+                        PropertyChanged(this, new PropertyValueChangedEventArgs(PropertyName, e.CommandArgument));
+                    PropertyName = null;
+                    ChildControlsCreated = false;
+                };
+                Controls.Add(page);
+                Controls.Add(new LiteralControl(" "));
+            }
         }
     }
 
+    /// <summary>A button a page; pressing one selects that page.</summary>
     public class Pager : CompositeControl
     {
         public int PageCount { get; set; }
         public int SelectedPage { get; set; }
         public event EventHandler<EventArgs> SelectedPageChanged;
 
-        protected void OnSelectedPageChanged(EventArgs e)
+        protected override void CreateChildControls()
         {
-            if (SelectedPageChanged != null)
-                SelectedPageChanged(this, e);
+            Controls.Clear();
+            for (int i = 1; i <= PageCount && PageCount > 1; i++)
+            {
+                LinkButton page = new LinkButton { ID = "page" + i, Text = i.ToString(), CommandArgument = i.ToString() };
+                page.Command += (sender, e) =>
+                {
+                    SelectedPage = int.Parse((string)e.CommandArgument);
+                    if (SelectedPageChanged != null)
+                        SelectedPageChanged(this, EventArgs.Empty);
+                };
+                Controls.Add(page);
+                Controls.Add(new LiteralControl(" "));
+            }
         }
     }
 

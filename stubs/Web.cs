@@ -236,10 +236,30 @@ namespace Telerik.Framework.Web
             return string.IsNullOrEmpty(path) ? new TDefault() : Load(path);
         }
 
+        /// <summary>A loaded template whose controls exist as soon as it is instantiated, as on .NET.</summary>
+        private class BuiltTemplate : ITemplate
+        {
+            private readonly ITemplate template;
+
+            public BuiltTemplate(ITemplate template) { this.template = template; }
+
+            public void InstantiateIn(Control container)
+            {
+                int count = container.Controls.Count;
+                template.InstantiateIn(container);
+                for (int i = count; i < container.Controls.Count; i++)
+                {
+                    UserControl control = container.Controls[i] as UserControl;
+                    if (control != null)
+                        control.InitializeAsUserControl(HttpContext.Current.Handler as Page);
+                }
+            }
+        }
+
         private static ITemplate Load(string virtualPath)
         {
             TemplateControl loader = (HttpContext.Current != null ? HttpContext.Current.Handler as TemplateControl : null) ?? new UserControl();
-            return loader.LoadTemplate(virtualPath);
+            return new BuiltTemplate(loader.LoadTemplate(virtualPath));
         }
 
         public static string RemoveQueryStringKey(string url, string key)
@@ -306,6 +326,51 @@ namespace Telerik.Cms.Web
         }
 
         public Guid PageID { get; private set; }
+    }
+
+    /// <summary>The host's site map: one node a page (.aspx file) at the site's root.</summary>
+    public class CmsSiteMapProvider : StaticSiteMapProvider
+    {
+        private SiteMapNode root;
+
+        public override SiteMapNode BuildSiteMap()
+        {
+            lock (this)
+            {
+                if (root != null)
+                    return root;
+                Clear();
+                root = new SiteMapNode(this, "root", "~/", "Site");
+                AddNode(root);
+                foreach (string file in System.IO.Directory.GetFiles(HostingEnvironment.ApplicationPhysicalPath, "*.aspx").OrderBy(f => f))
+                {
+                    string url = VirtualPathUtility.ToAbsolute("~/" + System.IO.Path.GetFileName(file));
+                    AddNode(new CmsSiteMapNode(this, PageId(url), url, System.IO.Path.GetFileNameWithoutExtension(file)), root);
+                }
+                return root;
+            }
+        }
+
+        private static Guid PageId(string url)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(url.ToLowerInvariant())));
+        }
+
+        protected override SiteMapNode GetRootNodeCore()
+        {
+            return BuildSiteMap();
+        }
+
+        /// <summary>The node of the page that serves the request, also for a content URL.</summary>
+        public override SiteMapNode CurrentNode
+        {
+            get
+            {
+                Page page = HttpContext.Current == null ? null : HttpContext.Current.Handler as Page;
+                return page == null ? null : FindSiteMapNode(VirtualPathUtility.ToAbsolute(page.AppRelativeVirtualPath));
+            }
+        }
     }
 
     public enum CmsPageMode { Live, Design, Preview }

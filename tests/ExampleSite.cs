@@ -110,7 +110,12 @@ namespace Telerik.Wiki.Tests
          }
          foreach (Match select in Regex.Matches(Html, "<select [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
          {
+            // A browser posts the selected option, or the first one when none is selected.
             Match selected = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+            if (!selected.Success)
+            {
+               selected = Regex.Match(select.Groups[2].Value, "<option value=\"([^\"]*)\"");
+            }
             form[select.Groups[1].Value] = HttpUtility.HtmlDecode(selected.Success ? selected.Groups[1].Value : string.Empty);
          }
          foreach (Match area in Regex.Matches(Html, "<textarea [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
