@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" Inherits="Telerik.Cms.Web.CmsPageBase" %>
 <%@ Register TagPrefix="wiki" Namespace="Telerik.Wiki.WebControls" Assembly="Telerik.Wiki" %>
 <!DOCTYPE html>
 <html>

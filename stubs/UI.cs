@@ -67,15 +67,25 @@ namespace Telerik.Cms.Web.UI
 
         public virtual Type LocalizationAssemblyInfo { get; set; }
 
-        public GenericContainer Container { get; private set; }
+        private GenericContainer container;
+
+        /// <summary>The loaded template's container; the template is loaded on first use.</summary>
+        public GenericContainer Container
+        {
+            get
+            {
+                EnsureChildControls();
+                return container;
+            }
+        }
 
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            Container = new GenericContainer();
-            ControlUtils.GetTemplate(LayoutTemplatePath, LayoutTemplateName, AssemblyInfo, LocalizationAssemblyInfo, GetType(), null).InstantiateIn(Container);
-            Controls.Add(Container);
-            InitializeControls(Container);
+            container = new GenericContainer();
+            ControlUtils.GetTemplate(LayoutTemplatePath, LayoutTemplateName, AssemblyInfo, LocalizationAssemblyInfo, GetType(), null).InstantiateIn(container);
+            Controls.Add(container);
+            InitializeControls(container);
         }
 
         protected virtual void InitializeControls(Control controlContainer)

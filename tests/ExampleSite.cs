@@ -103,20 +103,24 @@ namespace Telerik.Wiki.Tests
          foreach (Match input in Regex.Matches(Html, "<input ([^>]*)>"))
          {
             string type = Attribute(input.Value, "type");
-            if ((type == "hidden" || type == "text" || type == "password") || (type == "checkbox" && input.Value.Contains("checked")))
+            if ((type == "hidden" || type == "text" || type == "password") || ((type == "checkbox" || type == "radio") && input.Value.Contains("checked")))
             {
                form[Attribute(input.Value, "name")] = HttpUtility.HtmlDecode(Attribute(input.Value, "value") ?? (type == "checkbox" ? "on" : string.Empty));
             }
          }
-         foreach (Match select in Regex.Matches(Html, "<select [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+         foreach (Match select in Regex.Matches(Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
          {
-            // A browser posts the selected option, or the first one when none is selected.
+            // A browser posts the selected option; a drop-down list with none selected posts
+            // its first one, a list box nothing.
             Match selected = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
-            if (!selected.Success)
+            if (!selected.Success && Attribute(select.Groups[1].Value, "size") == null)
             {
                selected = Regex.Match(select.Groups[2].Value, "<option value=\"([^\"]*)\"");
             }
-            form[select.Groups[1].Value] = HttpUtility.HtmlDecode(selected.Success ? selected.Groups[1].Value : string.Empty);
+            if (selected.Success)
+            {
+               form[Attribute(select.Groups[1].Value, "name")] = HttpUtility.HtmlDecode(selected.Groups[1].Value);
+            }
          }
          foreach (Match area in Regex.Matches(Html, "<textarea [^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
          {
@@ -134,7 +138,11 @@ namespace Telerik.Wiki.Tests
                form[NameOf(idsAndValues[i])] = idsAndValues[i + 1];
             }
          }
-         if (button.Contains("$"))
+         if (button == null)
+         {
+            // A post with no button, as a change that posts back on its own sends.
+         }
+         else if (button.Contains("$"))
          {
             form["__EVENTTARGET"] = button;
          }

@@ -44,7 +44,7 @@ namespace Telerik.Wiki.Tests
          return wiki;
       }
 
-      private static void BuildIndex(Browser admin, string url)
+      internal static void BuildIndex(Browser admin, string url)
       {
          admin.Get("/Admin.aspx");
          admin.Post("newWikiIndex_create", "newWikiIndex_name", "WikiPages", "singleWikiUrl", url);
