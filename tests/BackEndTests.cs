@@ -11,26 +11,12 @@ namespace Telerik.Wiki.Tests
    /// test grants are taken back before it ends.
    /// </summary>
    [Collection("example site")]
-   public class BackEndTests
+   public class BackEndTests : SiteTests
    {
       internal const int Anonymous = 2, Editors = 1;
-      private readonly ExampleSite site;
-
       public BackEndTests(ExampleSite site)
+         : base(site)
       {
-         this.site = site;
-      }
-
-      private Browser SignedIn(string user)
-      {
-         var browser = new Browser(site);
-         browser.SignIn(user);
-         return browser;
-      }
-
-      private static string NewName(string prefix)
-      {
-         return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
       }
 
       private static string Link(Browser browser, string id)

@@ -12,20 +12,11 @@ namespace Telerik.Wiki.Tests
    /// property editors of a WikiView, and a WikiView in design mode.
    /// </summary>
    [Collection("example site")]
-   public class DesignTests
+   public class DesignTests : SiteTests
    {
-      private readonly ExampleSite site;
-
       public DesignTests(ExampleSite site)
+         : base(site)
       {
-         this.site = site;
-      }
-
-      private Browser SignedIn(string user)
-      {
-         var browser = new Browser(site);
-         browser.SignIn(user);
-         return browser;
       }
 
       /// <summary>Creates a wiki with these pages besides its home page; returns its name.</summary>

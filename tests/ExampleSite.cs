@@ -69,6 +69,29 @@ namespace Telerik.Wiki.Tests
    {
    }
 
+   /// <summary>Tests that visit the example site.</summary>
+   public abstract class SiteTests
+   {
+      protected readonly ExampleSite site;
+
+      protected SiteTests(ExampleSite site)
+      {
+         this.site = site;
+      }
+
+      protected Browser SignedIn(string user)
+      {
+         var browser = new Browser(site);
+         browser.SignIn(user);
+         return browser;
+      }
+
+      protected static string NewName(string prefix)
+      {
+         return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
+      }
+   }
+
    /// <summary>
    /// A visitor of the example site: follows redirects, keeps its sign-in cookie and posts the
    /// page's form as a browser does when a button is pressed.

@@ -8,25 +8,11 @@ namespace Telerik.Wiki.Tests
    /// The front-end jobs, as a visitor of the example site does them.
    /// </summary>
    [Collection("example site")]
-   public class FrontEndTests
+   public class FrontEndTests : SiteTests
    {
-      private readonly ExampleSite site;
-
       public FrontEndTests(ExampleSite site)
+         : base(site)
       {
-         this.site = site;
-      }
-
-      private Browser SignedIn(string user)
-      {
-         var browser = new Browser(site);
-         browser.SignIn(user);
-         return browser;
-      }
-
-      private static string NewName(string prefix)
-      {
-         return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
       }
 
       /// <summary>Creates a wiki with WikiAdmin and returns the URL of its home page.</summary>

@@ -9,20 +9,11 @@ namespace Telerik.Wiki.Tests
    /// The comments and history tabs of a wiki page in the example site.
    /// </summary>
    [Collection("example site")]
-   public class PageTabsTests
+   public class PageTabsTests : SiteTests
    {
-      private readonly ExampleSite site;
-
       public PageTabsTests(ExampleSite site)
+         : base(site)
       {
-         this.site = site;
-      }
-
-      private Browser SignedIn(string user)
-      {
-         var browser = new Browser(site);
-         browser.SignIn(user);
-         return browser;
       }
 
       /// <summary>Creates the page "Team" of a new wiki by saving it, then saves it again with each further text.</summary>

@@ -11,25 +11,11 @@ namespace Telerik.Wiki.Tests
    /// and the search tab of a wiki page. The search page uses the index "WikiPages".
    /// </summary>
    [Collection("example site")]
-   public class SearchTests
+   public class SearchTests : SiteTests
    {
-      private readonly ExampleSite site;
-
       public SearchTests(ExampleSite site)
+         : base(site)
       {
-         this.site = site;
-      }
-
-      private Browser SignedIn(string user)
-      {
-         var browser = new Browser(site);
-         browser.SignIn(user);
-         return browser;
-      }
-
-      private static string NewName(string prefix)
-      {
-         return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
       }
 
       /// <summary>Creates a wiki and saves its pages with these texts; returns the wiki's name.</summary>
