@@ -197,7 +197,7 @@ namespace Telerik.Cms.Engine.WebControls
             }
         }
 
-        /// <summary>The filter expression's criteria, and the tag of the "tag" query string key.</summary>
+        /// <summary>The filter expression's criteria, and the tag whose ID the TagItemKey query string entry holds.</summary>
         private IMetaSearchInfo[] Criteria()
         {
             List<IMetaSearchInfo> criteria = ContentFilterBuilder.Parse(FilterExpression).ToList();

@@ -1,5 +1,5 @@
 // Stand-in for the CMS host: modules, toolbox, pages and site map, URL routing of content URLs,
-// embedded templates and the template-based base controls.
+// and the loading of embedded templates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
