@@ -510,8 +510,7 @@ namespace Telerik.Web.UI
             }
             if (PageCount > 1)
             {
-                string url = Telerik.Framework.Web.ControlUtils.RemoveQueryStringKey(Page.Request.RawUrl, "page");
-                url += url.Contains("?") ? "&page=" : "?page=";
+                string url = Telerik.Framework.Web.ControlUtils.PagerUrl(Page.Request.RawUrl);
                 writer.Write("<tr><td class=\"pager\">");
                 for (int i = 0; i < PageCount; i++)
                 {

@@ -165,8 +165,7 @@ namespace Telerik.Cms.Engine.WebControls
             int pages = (SelectContentCount() + GetPageSize() - 1) / GetPageSize();
             if (pages > 1)
             {
-                string url = ControlUtils.RemoveQueryStringKey(Context.Request.RawUrl, "page");
-                url += url.Contains("?") ? "&page=" : "?page=";
+                string url = ControlUtils.PagerUrl(Context.Request.RawUrl);
                 StringBuilder pager = new StringBuilder("<p class=\"pager\">");
                 for (int i = 1; i <= pages; i++)
                     pager.AppendFormat(" <a href=\"{0}{1}\">{1}</a>", HttpUtility.HtmlAttributeEncode(url), i);

@@ -35,7 +35,13 @@ namespace Telerik.Security.Configuration
 
         public string[] RoleNames
         {
-            get { return Roles.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim()).ToArray(); }
+            get { return SplitRoles(Roles); }
+        }
+
+        /// <summary>The roles of a comma or semicolon separated list.</summary>
+        public static string[] SplitRoles(string roles)
+        {
+            return roles.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim()).ToArray();
         }
 
         [ConfigurationProperty("users")]
@@ -78,7 +84,7 @@ namespace Telerik.Security
         public static string[] GetRolesForUser(string userName)
         {
             UserElement user = SecuritySection.Current.FindUser(userName);
-            return user == null ? new string[0] : user.Roles.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim()).ToArray();
+            return user == null ? new string[0] : SecuritySection.SplitRoles(user.Roles);
         }
     }
 
@@ -98,8 +104,8 @@ namespace Telerik.Security
 
         public static bool IsCurrentUserUnrestricted()
         {
-            string[] unrestricted = SecuritySection.Current.UnrestrictedRoles.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
-            return GetCurrentUserRoles().Any(r => unrestricted.Any(u => string.Equals(u.Trim(), r, StringComparison.OrdinalIgnoreCase)));
+            string[] unrestricted = SecuritySection.SplitRoles(SecuritySection.Current.UnrestrictedRoles);
+            return GetCurrentUserRoles().Any(r => unrestricted.Contains(r, StringComparer.OrdinalIgnoreCase));
         }
     }
 

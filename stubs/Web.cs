@@ -262,6 +262,13 @@ namespace Telerik.Framework.Web
             return new BuiltTemplate(loader.LoadTemplate(virtualPath));
         }
 
+        /// <summary>The URL without its "page" entry, ready for a page number: "/a.aspx?x=1&amp;page=".</summary>
+        public static string PagerUrl(string url)
+        {
+            url = RemoveQueryStringKey(url, "page");
+            return url + (url.Contains("?") ? "&page=" : "?page=");
+        }
+
         public static string RemoveQueryStringKey(string url, string key)
         {
             int query = url.IndexOf('?');
