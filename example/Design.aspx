@@ -79,6 +79,7 @@
 <head runat="server"><title>Page editor: WikiView</title></head>
 <body>
     <form id="form1" runat="server">
+        <asp:ScriptManager runat="server" />
         <p><a href="<%= ResolveUrl("~/Default.aspx") %>">Site</a> | <asp:LoginName runat="server" /> <asp:LoginStatus runat="server" /></p>
         <h1>WikiView on the page</h1>
         <dl>

@@ -321,15 +321,14 @@ namespace Telerik.Wiki
          {
             // The separator depends on whether the host URL already has a query string. For
             // example "/w.aspx" becomes "/w.aspx?wikiname=A&wikipage=B", while "/w.aspx?x=1"
-            // becomes "/w.aspx?x=1&wikiname=A&wikipage=B". Names are inserted without URL
-            // encoding.
+            // becomes "/w.aspx?x=1&wikiname=A&wikipage=B". Names are URL-encoded.
             string character = "?";
             if (urlPart.Contains(character))
                character = "&";
             wikiUrl = string.Format("{0}{1}={2}&{3}={4}",
                 character,
-                WikiNameKey, wikiName,
-                 WikiPageKey, wikiPage);
+                WikiNameKey, HttpUtility.UrlEncode(wikiName),
+                 WikiPageKey, HttpUtility.UrlEncode(wikiPage));
          }
          path = urlPart + wikiUrl;
          return path;

@@ -415,13 +415,15 @@ namespace Telerik.Web.UI
             set { ViewState["PageSize"] = value; }
         }
 
-        /// <summary>The page shown, from the "page" query string entry (1 for the first).</summary>
+        private int? lastPageIndex;
+
+        /// <summary>The page shown, from the "page" query string entry (1 for the first), or the last page when that is past it.</summary>
         public int CurrentPageIndex
         {
             get
             {
                 int page;
-                return Page != null && int.TryParse(Page.Request.QueryString["page"], out page) && page > 1 ? page - 1 : 0;
+                return lastPageIndex ?? (Page != null && int.TryParse(Page.Request.QueryString["page"], out page) && page > 1 ? page - 1 : 0);
             }
         }
 
@@ -450,6 +452,12 @@ namespace Telerik.Web.UI
                 masterTableView.DataKeyValues.Clear();
                 int total = SelectArguments.TotalRowCount;
                 PageCount = Math.Max(1, (total + PageSize - 1) / PageSize);
+                if (CurrentPageIndex >= PageCount)
+                {
+                    lastPageIndex = PageCount - 1;
+                    PerformSelect();
+                    return Controls.Count;
+                }
             }
             int index = 0;
             foreach (object dataItem in dataSource)

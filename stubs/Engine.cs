@@ -281,6 +281,7 @@ namespace Telerik.Cms.Engine
             {
                 items.Remove(id);
                 contentTags.Remove(id);
+                comments.RemoveAll(c => c.ParentID == id);
             }
         }
 
@@ -314,7 +315,8 @@ namespace Telerik.Cms.Engine
                 else
                     values = new[] { Convert.ToString(content.GetMetaData(info.Key)) ?? string.Empty };
                 bool match;
-                switch (info.Condition)
+                // A tag matches by its whole name, as the tag overload of GetContent lists it.
+                switch (info.Key == "Tag" ? SearchCondition.Equals : info.Condition)
                 {
                     case SearchCondition.NotEquals:
                         match = !values.Any(v => string.Equals(v, wanted, StringComparison.OrdinalIgnoreCase));

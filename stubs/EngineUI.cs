@@ -245,7 +245,7 @@ namespace Telerik.Cms.Engine.WebControls
             ITextControl text = FindContentViewControl("Content", itemContainer) as ITextControl;
             if (text != null)
                 text.Text = Convert.ToString(contentItem.Content);
-            string page = string.IsNullOrEmpty(SingleItemUrl) ? Context.Request.Path : ResolveUrl(SingleItemUrl);
+            string page = string.IsNullOrEmpty(SingleItemUrl) ? SiteMap.CurrentNode.Url : ResolveUrl(SingleItemUrl);
             for (int i = 1; i < 6; i++)
             {
                 HyperLink link = FindContentViewControl("fullContent" + i, itemContainer) as HyperLink;
@@ -327,7 +327,7 @@ namespace Telerik.Cms.Engine.WebControls
         {
             base.OnPreRender(e);
             Repeater list = Container.GetControl<Repeater>("commentsRepeater", true);
-            list.DataSource = View.Manager.Provider.GetComments(View.CurrentItemId).Where(c => c.Visible);
+            list.DataSource = View.Manager.Provider.GetComments(View.CurrentItemId).Where(c => c.Visible && c.ParentID == View.CurrentItemId);
             list.DataBind();
         }
     }

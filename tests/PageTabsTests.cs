@@ -70,13 +70,13 @@ namespace Telerik.Wiki.Tests
          admin.Get(page + "?wikimode=history");
          Assert.Equal(new[] { "1", "2", "3" }, Regex.Matches(admin.Html, "<tr>\\s*<td>(\\d+)</td>").Cast<Match>().Select(m => m.Groups[1].Value));
 
-         admin.Post("compare", "ctl02_compareVersion", "on");
-         Assert.Equal(string.Empty, admin.TextOf("versionsCompared"));
-         Assert.DoesNotContain("class=\"diff\"", admin.Html);
-
          admin.Post("compare", "ctl02_compareVersion", "on", "ctl04_compareVersion", "on");
          Assert.Equal("Comparing version 1 with version 3", admin.TextOf("versionsCompared"));
          Assert.Equal("alpha <del>beta</del><ins>delta</ins> gamma<ins> epsilon</ins>", Regex.Match(admin.Html, "class=\"diff\">\\s*(.*?)\\s*</div>", RegexOptions.Singleline).Groups[1].Value);
+
+         admin.Post("compare", "ctl02_compareVersion", null, "ctl03_compareVersion", "on", "ctl04_compareVersion", null);
+         Assert.Equal(string.Empty, admin.TextOf("versionsCompared"));
+         Assert.DoesNotContain("class=\"diff\"", admin.Html);
       }
 
       [Fact]

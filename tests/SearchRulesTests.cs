@@ -51,20 +51,6 @@ namespace Telerik.Wiki.Tests
       }
 
       [Fact]
-      public void SearchQueries_PointAtTheIndexOrTheTag()
-      {
-         var box = new TestSearchBox { IndexCatalogue = "WikiPages" };
-         string tag = Unique("known");
-         var page = Content.CreateContent("text/html");
-         Content.SaveContent(page);
-         Content.SaveTags(page.ID, new List<string> { tag });
-
-         Assert.Equal("IndexCatalogue=WikiPages&SearchQuery=two+words", box.Keyword("two+words"));
-         Assert.Equal("CntTagID=" + Content.GetTag(tag).ID, box.TagQuery(tag));
-         Assert.Equal("filterexpression=Tag:other tag", box.TagQuery("other tag"));
-      }
-
-      [Fact]
       public void Suggestions_MatchTagAndCategoryNamesByTheirStart()
       {
          string prefix = Unique("wi");

@@ -91,9 +91,9 @@ namespace Telerik.Wiki.Tests
          Assert.Equal("Pages tagged \"" + tag + "\"", admin.TextOf("ContentViewResultStats"));
          Assert.Equal(new[] { "Page0", "Page1" }, Regex.Matches(admin.Html, "fullContent1[^>]*>([^<]*)</a>").Cast<Match>().Select(m => m.Groups[1].Value));
 
-         admin.Post("searchButton", "searchField", "Tag", "searchWordsList", "unknown");
-         Assert.EndsWith("/Search.aspx?filterexpression=Tag:unknown", admin.Url);
-         Assert.Equal("Pages tagged \"unknown\"", admin.TextOf("ResultsStats"));
+         admin.Post("searchButton", "searchField", "Tag", "searchWordsList", "R&D");
+         Assert.EndsWith("/Search.aspx?filterexpression=Tag:R%26D", admin.Url);
+         Assert.Equal("Pages tagged \"R&D\"", admin.TextOf("ResultsStats"));
       }
 
       [Fact]
@@ -143,7 +143,7 @@ namespace Telerik.Wiki.Tests
          }
 
          var tags = Suggest("Tag", prefix.ToUpperInvariant()).Split('\n');
-         Assert.True(tags.Length >= 10 && tags.Length <= 11, string.Join(",", tags));
+         Assert.Equal(10, tags.Length);
          Assert.All(tags, t => Assert.StartsWith(prefix, t));
          Assert.Equal(string.Empty, Suggest("Tag", "zz" + prefix));
          string wiki = WikiWithPages(admin, string.Empty, "One page.");

@@ -34,9 +34,11 @@ namespace Telerik.Wiki.WebControls
                 this.container = ControlHelper.GetChildControl<GenericContainer>(this);
 
                 this.DiffContainer.Visible = false;
+                this.DiffContainer.EnableViewState = false;
                 ((FileSelector)this.CssFileLink1).AssemblyInfo = this.GetType();
                 // The caption is cleared each time and filled only after a successful comparison.
                 this.VersionsCompared.Text = null;
+                ((Control)this.VersionsCompared).EnableViewState = false;
                 
                 this.Grid.RowCommand += this.Grid_RowCommand;
             }

@@ -275,7 +275,7 @@ namespace Telerik.Wiki.WebControls
         {
             // The name is valid only when no wiki of that name exists yet, so duplicates are
             // rejected.
-            IWiki wiki = WikiManager.GetWiki(args.Value);
+            IWiki wiki = WikiManager.GetWiki(args.Value.Trim());
             args.IsValid = (wiki == null);
 
             // This reopens the wiki creation panel after the postback so the validation message

@@ -1029,12 +1029,12 @@ namespace Telerik.Wiki.WebControls
 
 			if( !string.IsNullOrEmpty( wikiName ) )
 			{
-				baseUrl.AppendFormat( "{0}{1}={2}", startParam, "wikiname", wikiName );
+				baseUrl.AppendFormat( "{0}{1}={2}", startParam, "wikiname", HttpUtility.UrlEncode( wikiName ) );
 				startParam = "&";
 			}
 			if( !string.IsNullOrEmpty( wikiPage ) )
 			{
-				baseUrl.AppendFormat( "{0}{1}={2}", startParam, "wikipage", wikiPage );
+				baseUrl.AppendFormat( "{0}{1}={2}", startParam, "wikipage", HttpUtility.UrlEncode( wikiPage ) );
 				startParam = "&";
 			}
 

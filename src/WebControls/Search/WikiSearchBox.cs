@@ -237,7 +237,7 @@ namespace Telerik.Wiki.WebControls.Search
             if (!string.IsNullOrEmpty(query))
             {
                 // The keyword and generic filter paths use the URL-encoded query, while the tag
-                // path passes the raw name and looks it up by name.
+                // path passes the raw name, looks it up by name and encodes it for its fallback.
                 string encoded = Context.Server.UrlEncode(query);
                 string queryString;
                 if (searchField == KeywordValue)
@@ -342,9 +342,8 @@ namespace Telerik.Wiki.WebControls.Search
             int maxCount = MaxItemRequested;
 
             result = new List<ITag>(maxCount);
-            // The loop runs while result.Count <= maxCount, so up to maxCount + 1 matches can be
-            // added; with a max of 10, 11 tags may be returned.
-            for (int i = 0; i < count && result.Count <= maxCount; i++)
+            // The loop stops once maxCount matches are collected.
+            for (int i = 0; i < count && result.Count < maxCount; i++)
             {
                 ITag t = source[i] as ITag;
                 // Matching is a case-insensitive prefix test, so "wi" matches "Wiki" but not
@@ -367,8 +366,8 @@ namespace Telerik.Wiki.WebControls.Search
             int maxCount = MaxItemRequested;
 
             result = new List<ICategory>(maxCount);
-            // Same bound as GetTags: up to maxCount + 1 categories can be collected.
-            for (int i = 0; i < count && result.Count <= maxCount; i++)
+            // Same bound as GetTags: at most maxCount categories are collected.
+            for (int i = 0; i < count && result.Count < maxCount; i++)
             {
                 ICategory t = source[i] as ICategory;
                 if (allResults || t.CategoryName.StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
@@ -424,8 +423,8 @@ namespace Telerik.Wiki.WebControls.Search
             }
 
             // An unknown tag name falls back to a filter expression such as "Tag:name" built from
-            // the unencoded name.
-            return GetFilterListCommand(BuildFilterExpression(TagValue, tagName));
+            // the URL-encoded name.
+            return GetFilterListCommand(BuildFilterExpression(TagValue, Context.Server.UrlEncode(tagName)));
         }
 
         protected string BuildFilterExpression(string metaData, string query)

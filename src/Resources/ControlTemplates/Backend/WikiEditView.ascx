@@ -22,4 +22,4 @@
     <asp:Button ID="SaveButton1" runat="server" Text="Save" />
     <asp:LinkButton ID="CancelButton1" runat="server" Text="Cancel" CausesValidation="false" />
 </div>
-<div id="divEditFaq" runat="server">A wiki's name is also the name of its home page.</div>
+<div id="divEditFaq" runat="server">Renaming a wiki moves all its pages to the new name; each page, the home page too, keeps its own name.</div>

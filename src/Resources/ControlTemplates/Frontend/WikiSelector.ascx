@@ -16,8 +16,6 @@
     </div>
 </div>
 <script type="text/javascript">
-    // Without the AJAX framework on the page, its load event is the window's.
-    var Sys = window.Sys || { Application: { add_load: function (handler) { window.addEventListener('load', handler); } } };
     // The wiki chosen: the page suggestions are asked for its pages.
     function checkWiki() {
         var wiki = document.getElementById('<%= ((Telerik.Wiki.WebControls.WikiSelector)Parent.Parent).WikiListClientID %>');
