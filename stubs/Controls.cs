@@ -19,7 +19,6 @@ namespace Telerik.Web.UI
 
     public class EditorTool
     {
-        public EditorTool() { }
         public EditorTool(string name) { Name = name; }
         public string Name { get; set; }
         public string Text { get; set; }
@@ -498,13 +497,11 @@ namespace Telerik.Web.UI
         protected override bool OnBubbleEvent(object source, EventArgs args)
         {
             CommandEventArgs command = args as CommandEventArgs;
-            Control control = source as Control;
-            while (control != null && !(control is GridItem))
-                control = control.Parent;
-            if (command == null || control == null)
+            GridItem item = Telerik.Framework.Web.ControlUtils.FindParent<GridItem>(source as Control);
+            if (command == null || item == null)
                 return false;
             if (ItemCommand != null)
-                ItemCommand(this, new GridCommandEventArgs((GridItem)control, command));
+                ItemCommand(this, new GridCommandEventArgs(item, command));
             return true;
         }
 

@@ -298,13 +298,7 @@ namespace Telerik.Cms.Engine.WebControls
 
         private ContentView View
         {
-            get
-            {
-                Control view = Parent;
-                while (view != null && !(view is ContentView))
-                    view = view.Parent;
-                return (ContentView)view;
-            }
+            get { return ControlUtils.FindParent<ContentView>(Parent); }
         }
 
         protected override void InitializeControls(Control controlContainer)

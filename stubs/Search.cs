@@ -55,7 +55,6 @@ namespace Telerik.Versioning
                 DateCreated = content.DateModified,
                 Author = ((IOwnership)content).Owner,
                 Data = new IVersionData[] { new VersionData { Key = "Content", Data = content.Content } }
-                    .Concat(new[] { "Name", "Category" }.Select(key => new VersionData { Key = key, Data = content.GetMetaData(key) })).ToArray()
             }).ToList();
         }
 

@@ -23,7 +23,7 @@ namespace Telerik.Security.Configuration
         /// <summary>Read once per AppDomain.</summary>
         public static SecuritySection Current
         {
-            get { return current ?? (current = (SecuritySection)ConfigurationManager.GetSection("security") ?? new SecuritySection()); }
+            get { return current ?? (current = (SecuritySection)ConfigurationManager.GetSection("security")); }
         }
 
         [ConfigurationProperty("unrestrictedRoles", DefaultValue = "")]
@@ -231,7 +231,7 @@ namespace Telerik.Security.Permissions
         }
     }
 
-    public class ApplicationPermission : IPermission
+    public class ApplicationPermission
     {
         private readonly ISecuredBase secured;
         private int requestedRights;
@@ -241,10 +241,6 @@ namespace Telerik.Security.Permissions
             this.secured = secured;
             this.requestedRights = requestedRights;
         }
-
-        public ISecuredBase Secured { get { return secured; } }
-
-        public int RequestedRights { get { return requestedRights; } }
 
         public virtual bool CheckDemand()
         {
@@ -268,21 +264,9 @@ namespace Telerik.Security.Permissions
                 throw new SecurityException("The current user does not hold the requested rights.");
         }
 
-        public bool IsSubsetOf(IPermission target)
+        public bool IsSubsetOf(ApplicationPermission target)
         {
-            ApplicationPermission other = target as ApplicationPermission;
-            return other != null && (requestedRights & ~other.requestedRights) == 0;
-        }
-
-        public IPermission Copy() { return new ApplicationPermission(secured, requestedRights); }
-        public IPermission Intersect(IPermission target) { return new ApplicationPermission(secured, requestedRights & ((ApplicationPermission)target).requestedRights); }
-        public IPermission Union(IPermission other) { return new ApplicationPermission(secured, requestedRights | ((ApplicationPermission)other).requestedRights); }
-        public void FromXml(SecurityElement e) { requestedRights = int.Parse(e.Attribute("rights")); }
-        public SecurityElement ToXml()
-        {
-            SecurityElement e = new SecurityElement("IPermission");
-            e.AddAttribute("rights", requestedRights.ToString());
-            return e;
+            return target != null && (requestedRights & ~target.requestedRights) == 0;
         }
     }
 

@@ -110,7 +110,6 @@ namespace Telerik.Cms.Web.UI
     public class FileSelector : Control
     {
         public Type AssemblyInfo { get; set; }
-        public string FileName { get; set; }
     }
 
     public class CssFileLink : FileSelector
@@ -390,13 +389,7 @@ namespace Telerik.Cms.Web.UI
 
         public THost Host
         {
-            get
-            {
-                Control parent = Parent;
-                while (parent != null && !(parent is THost))
-                    parent = parent.Parent;
-                return (THost)parent;
-            }
+            get { return ControlUtils.FindParent<THost>(Parent); }
         }
 
         public Guid ParentId

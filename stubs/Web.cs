@@ -73,11 +73,8 @@ namespace Telerik.Web
 
         public EmbeddedTemplateAttribute(string resourceName, string description, string defaultExternalPath, bool isFrontEnd, string lastModified)
         {
-            this.ResourceName = resourceName;
             this.description = description;
         }
-
-        public string ResourceName { get; private set; }
 
         public virtual string Description { get { return description; } }
     }
@@ -260,6 +257,14 @@ namespace Telerik.Framework.Web
         {
             TemplateControl loader = (HttpContext.Current != null ? HttpContext.Current.Handler as TemplateControl : null) ?? new UserControl();
             return new BuiltTemplate(loader.LoadTemplate(virtualPath));
+        }
+
+        /// <summary>The control itself, or else its nearest parent, that is a T.</summary>
+        public static T FindParent<T>(Control control) where T : class
+        {
+            while (control != null && !(control is T))
+                control = control.Parent;
+            return control as T;
         }
 
         /// <summary>The URL without its "page" entry, ready for a page number: "/a.aspx?x=1&amp;page=".</summary>

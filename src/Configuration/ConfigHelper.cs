@@ -8,8 +8,6 @@ namespace Telerik.Wiki.Configuration
    /// </summary>
    public static class ConfigHelper
    {
-      public const string SectionName = "telerik/wiki";
-
       private static WikiConfigurationSection handler;
 
       /// <summary>
@@ -21,7 +19,7 @@ namespace Telerik.Wiki.Configuration
          {
             if (handler == null)
             {
-               handler = (WikiConfigurationSection)ConfigurationManager.GetSection(SectionName) ?? new WikiConfigurationSection();
+               handler = (WikiConfigurationSection)ConfigurationManager.GetSection("telerik/wiki");
             }
             return handler;
          }

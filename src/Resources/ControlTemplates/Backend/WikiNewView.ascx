@@ -1,5 +1,4 @@
 <%@ Control Language="C#" LinePragmas="false" %>
-<%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Cms" %>
 <p><asp:HyperLink ID="BackButton1" runat="server" Text="All wikis" /></p>
 <div id="divWorkArea" runat="server">
     <p>
