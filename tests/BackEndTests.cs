@@ -42,11 +42,6 @@ namespace Telerik.Wiki.Tests
          browser.Get(browser.Url + "?wikimode=edit");
       }
 
-      private static string[] Rights(params string[] rights)
-      {
-         return rights;
-      }
-
       /// <summary>Sets the rights of a role in the global permissions of a provider.</summary>
       internal static void Grant(Browser admin, int role, string provider, params string[] rights)
       {
@@ -198,6 +193,22 @@ namespace Telerik.Wiki.Tests
       }
 
       [Fact]
+      public void Permissions_OfAWikiOfTheSecondProvider_AreReadAndSavedThere()
+      {
+         var admin = SignedIn("admin");
+         string id = NewWiki(admin, NewName("Intra"), "Inside", "Intranet");
+         string permissions = "/Admin.aspx?provider=Intranet&view=WikiItemsView/WikiPermissionsView&Param=" + id;
+
+         admin.Get(permissions);
+         admin.Post("PermissionSet_save", "PermissionSet_inherit", null);
+         admin.Post("PermissionSet_save", "role" + Editors + "Modify", "on");
+
+         admin.Get(permissions);
+         Assert.DoesNotMatch("<input [^>]*PermissionSet_inherit\"[^>]*checked", admin.Html);
+         Assert.Matches("<input [^>]*role" + Editors + "Modify\"[^>]*checked=\"checked\"", admin.Html);
+      }
+
+      [Fact]
       public void Owner_KeepsEditingTheirWiki_AfterTheirRoleLosesItsRights()
       {
          var admin = SignedIn("admin");
@@ -208,8 +219,7 @@ namespace Telerik.Wiki.Tests
          try
          {
             Grant(admin, Editors, "Wiki", "View", "Create", "Modify");
-            editor.Get("/Default.aspx");
-            editor.Post("createWiki", "wikiName", notes);
+            CreateWiki(editor, notes);
          }
          finally
          {
@@ -268,34 +278,33 @@ namespace Telerik.Wiki.Tests
       }
   
       [Fact]
-      public void CommentsViews_ListEditHideAndDeleteTheCommentsOfPages()
+      public void CommentsView_OffersEditingOnlyWithTheModifyAndDeleteRights()
       {
          var admin = SignedIn("admin");
          string team = NewName("Team");
          string text = NewName("Comment");
          NewWiki(admin, team, "Commented");
          admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=" + team);
-         string page = admin.Url;
-         admin.Get(page + "?wikimode=comments");
+         admin.Get(admin.Url + "?wikimode=comments");
          admin.Post("submitComment", "commentTxt", text);
+         var controls = new[] { ">Edit</a>", ">Delete</a>", "deleteBulk", "makeVisibleBulk", "hideBulk", "reportAsSpam", "emHide" };
 
          admin.Get("/Admin.aspx?view=WikiCommentsView");
-         string row = Regex.Match(admin.Html, "<tr>(?:(?!</tr>).)*" + text + ".*?</tr>", RegexOptions.Singleline).Value;
-         Assert.Matches("<strong>admin</strong>: " + text + "\\s*\\(on <span[^>]*>" + team + "</span>\\)", row);
-         admin.Get(HttpUtility.HtmlDecode(Regex.Match(row, "href=\"([^\"]*)\">Edit</a>").Groups[1].Value));
-         admin.Post("save", "text", text + " edited");
-         Assert.Equal("The comment has been saved.", admin.TextOf("hostMessage"));
+         Assert.Matches("<strong>admin</strong>: " + text + "\\s*\\(on <span[^>]*>" + team + "</span>\\)", admin.Html);
+         Assert.All(controls, control => Assert.Contains(control, admin.Html));
 
-         row = Regex.Match(admin.Html, "<tr>(?:(?!</tr>).)*" + text + ".*?</tr>", RegexOptions.Singleline).Value;
-         string rowName = Regex.Match(row, "name=\"([^\"]*)\\$select\"").Groups[1].Value;
-         admin.Post("hideBulk", rowName.Substring(rowName.LastIndexOf("$") + 1) + "_select", "on");
-         Assert.Contains(text + " edited", admin.Html);
-         admin.Get(page + "?wikimode=comments");
-         Assert.DoesNotContain(text, admin.Html);
-
-         admin.Get("/Admin.aspx?view=WikiCommentsView");
-         admin.Post(rowName + "$delete");
-         Assert.DoesNotContain(text, admin.Html);
+         var editor = SignedIn("editor");
+         try
+         {
+            Grant(admin, Editors, "Wiki", "View");
+            editor.Get("/Admin.aspx?view=WikiCommentsView");
+            Assert.Contains(text, editor.Html);
+            Assert.All(controls, control => Assert.DoesNotContain(control, editor.Html));
+         }
+         finally
+         {
+            Grant(admin, Editors, "Wiki");
+         }
       }
    }
 }

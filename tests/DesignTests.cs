@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
-using Telerik.Wiki.WebControls;
 using Xunit;
 
 namespace Telerik.Wiki.Tests
@@ -22,21 +21,14 @@ namespace Telerik.Wiki.Tests
       /// <summary>Creates a wiki with these pages besides its home page; returns its name.</summary>
       private static string WikiWithPages(Browser admin, params string[] pages)
       {
-         string wiki = "Team" + Guid.NewGuid().ToString("N").Substring(0, 6);
-         admin.Get("/Default.aspx");
-         admin.Post("createWiki", "wikiName", wiki);
-         string home = admin.Url;
+         string wiki = NewName("Team");
+         string home = CreateWiki(admin, wiki);
          foreach (string page in pages)
          {
             admin.Get(home);
             admin.Post("createPage", "wikiPage", page);
          }
          return wiki;
-      }
-
-      private static string Property(Browser browser, string name)
-      {
-         return browser.TextOf(name);
       }
 
       [Fact]
@@ -48,12 +40,12 @@ namespace Telerik.Wiki.Tests
 
          admin.Post(null, "wikiList", wiki);
          admin.Post(null, "wikiOption", "selectWikiItem", "pagesList", "Setup");
-         Assert.Equal(wiki, Property(admin, "wikiName"));
-         Assert.Equal("Setup", Property(admin, "wikiPage"));
+         Assert.Equal(wiki, admin.TextOf("wikiName"));
+         Assert.Equal("Setup", admin.TextOf("wikiPage"));
 
          admin.Post(null, "wikiOption", "selectWiki");
-         Assert.Equal(wiki, Property(admin, "wikiName"));
-         Assert.Equal(string.Empty, Property(admin, "wikiPage"));
+         Assert.Equal(wiki, admin.TextOf("wikiName"));
+         Assert.Equal(string.Empty, admin.TextOf("wikiPage"));
       }
 
       [Fact]
@@ -68,6 +60,10 @@ namespace Telerik.Wiki.Tests
          admin.Get("/Design.aspx?comboRequest=" + HttpUtility.UrlEncode(box) + "&text=Se&context[wikiName]=" + wiki);
 
          Assert.Equal(pages.Where(p => p.Contains("Se")).OrderBy(p => p, StringComparer.Ordinal).Take(10), admin.Html.Split('\n'));
+         admin.Get("/Design.aspx?comboRequest=" + HttpUtility.UrlEncode(box) + "&text=&context[wikiName]=" + wiki);
+         Assert.Equal(pages.OrderBy(p => p, StringComparer.Ordinal).Take(10), admin.Html.Split('\n'));
+         admin.Get("/Design.aspx?comboRequest=" + HttpUtility.UrlEncode(box) + "&text=Se");
+         Assert.Equal(string.Empty, admin.Html);
       }
 
       [Fact]
@@ -80,12 +76,12 @@ namespace Telerik.Wiki.Tests
          Assert.Matches("<input [^>]*rblWikis_0\"[^>]*checked=\"checked\"", admin.Html);
 
          admin.Post("applyWikiName", "rblWikis", wiki);
-         Assert.Equal(wiki, Property(admin, "wikiName"));
+         Assert.Equal(wiki, admin.TextOf("wikiName"));
          admin.Get("/Design.aspx");
          Assert.Matches("<input [^>]*value=\"" + wiki + "\" checked=\"checked\"", admin.Html);
 
          admin.Post("applyIndexCatalogue", "servicesList", "WikiPages");
-         Assert.Equal("WikiPages", Property(admin, "indexCatalogue"));
+         Assert.Equal("WikiPages", admin.TextOf("indexCatalogue"));
          admin.Get("/Design.aspx");
          Assert.Contains("<option selected=\"selected\" value=\"WikiPages\">WikiPages</option>", admin.Html);
       }
@@ -100,30 +96,6 @@ namespace Telerik.Wiki.Tests
 
          Assert.Contains("The wiki page \"Setup\" of the wiki \"" + wiki + "\" is shown here.", admin.Html);
          Assert.DoesNotContain("wikiTabs", admin.Html);
-      }
-
-      private class TestWikiSelector : WikiSelector
-      {
-         public System.Collections.IList Pages(string wiki, string text) { return GetFilteredContentByWiki(wiki, text); }
-      }
-
-      [Fact]
-      public void PageFilter_NeedsAWiki_AndWithoutTextGivesTheFirstPagesByName()
-      {
-         var manager = new WikiManager(null);
-         IWiki wiki = manager.CreateWiki("Filter" + Guid.NewGuid().ToString("N"));
-         manager.SaveWiki(wiki);
-         foreach (string name in new[] { "b", "a", "c" })
-         {
-            var page = manager.CreateWikiItem(wiki);
-            page.SetMetaData("Name", name);
-            manager.Content.SaveContent(page);
-         }
-         var selector = new TestWikiSelector { MaxItemRequested = 2 };
-
-         Assert.Null(selector.Pages(null, "a"));
-         Assert.Equal(new[] { "a", "b" }, selector.Pages(wiki.Name, string.Empty).Cast<string>());
-         Assert.Equal(new[] { "c" }, selector.Pages(wiki.Name, "c").Cast<string>());
       }
    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -86,9 +87,25 @@ namespace Telerik.Wiki.Tests
          return browser;
       }
 
-      protected static string NewName(string prefix)
+      internal static string NewName(string prefix)
       {
          return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
+      }
+
+      /// <summary>Creates a wiki with WikiAdmin and returns the URL of its home page.</summary>
+      protected static string CreateWiki(Browser browser, string name)
+      {
+         browser.Get("/Default.aspx");
+         browser.Post("createWiki", "wikiName", name);
+         return browser.Url;
+      }
+
+      /// <summary>Saves a page with the text and further fields in its edit tab; returns the page's URL.</summary>
+      protected static string SavePage(Browser browser, string pageUrl, string text, params string[] fields)
+      {
+         browser.Get(pageUrl + (pageUrl.Contains("?") ? "&" : "?") + "wikimode=edit");
+         browser.Post("saveEditContent", new[] { "Editor", text }.Concat(fields).ToArray());
+         return browser.Url;
       }
    }
 

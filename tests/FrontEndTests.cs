@@ -15,23 +15,9 @@ namespace Telerik.Wiki.Tests
       {
       }
 
-      /// <summary>Creates a wiki with WikiAdmin and returns the URL of its home page.</summary>
-      private static string CreateWiki(Browser browser, string name)
-      {
-         browser.Get("/Default.aspx");
-         browser.Post("createWiki", "wikiName", name);
-         return browser.Url;
-      }
-
       private static string PageText(Browser browser)
       {
          return Regex.Match(browser.Html, "<div class=\"content\">(.*?)</div>", RegexOptions.Singleline).Groups[1].Value;
-      }
-
-      private static void SavePage(Browser browser, string pageUrl, string text)
-      {
-         browser.Get(pageUrl + (pageUrl.Contains("?") ? "&" : "?") + "wikimode=edit");
-         browser.Post("saveEditContent", "Editor", text);
       }
 
       [Fact]
@@ -116,8 +102,7 @@ namespace Telerik.Wiki.Tests
          var admin = SignedIn("admin");
          string team = NewName("Team");
          string home = CreateWiki(admin, team);
-         admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=Setup&wikimode=edit");
-         admin.Post("saveEditContent", "Editor", "Setup steps.");
+         SavePage(admin, "/Default.aspx?wikiname=" + team + "&wikipage=Setup", "Setup steps.");
 
          admin.Get(admin.Url + "?wikimode=edit");
          admin.Post("deleteWiki");

@@ -19,14 +19,10 @@ namespace Telerik.Wiki.Tests
       /// <summary>Creates the page "Team" of a new wiki by saving it, then saves it again with each further text.</summary>
       private static string SavedPage(Browser admin, params string[] texts)
       {
-         string wiki = "Team" + Guid.NewGuid().ToString("N").Substring(0, 6);
-         admin.Get("/Default.aspx?wikiname=" + wiki + "&wikipage=Team&wikimode=edit");
-         admin.Post("saveEditContent", "Editor", texts[0]);
-         string page = admin.Url;
+         string page = SavePage(admin, "/Default.aspx?wikiname=" + NewName("Team") + "&wikipage=Team", texts[0]);
          foreach (string text in texts.Skip(1))
          {
-            admin.Get(page + "?wikimode=edit");
-            admin.Post("saveEditContent", "Editor", text);
+            SavePage(admin, page, text);
          }
          return page;
       }

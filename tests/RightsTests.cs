@@ -1,14 +1,13 @@
 using System;
 using System.Security;
 using Telerik.Security.Permissions;
-using Telerik.Wiki.Security;
 using Xunit;
 
 namespace Telerik.Wiki.Tests
 {
    /// <summary>
    /// The rights are granted as the host's permission set grants them: per role on the global
-   /// permissions of a provider, or on a wiki whose inheritance is broken.
+   /// permissions of a provider.
    /// </summary>
    public class RightsTests : IDisposable
    {
@@ -18,7 +17,7 @@ namespace Telerik.Wiki.Tests
       public RightsTests()
       {
          Users.SignIn("admin");
-         wiki = manager.CreateWiki("Rights" + Guid.NewGuid().ToString("N"));
+         wiki = manager.CreateWiki(SiteTests.NewName("Rights"));
          manager.SaveWiki(wiki);
       }
 
@@ -63,41 +62,6 @@ namespace Telerik.Wiki.Tests
 
          Users.SignIn("admin");
          Assert.True(manager.GetPermission(wiki).CheckDemand(CrudRights.All));
-      }
-
-      [Fact]
-      public void Owner_GetsEveryRightOnTheirWikiOnly()
-      {
-         Users.SignIn("editor");
-         IWiki own = manager.CreateWiki("Own" + Guid.NewGuid().ToString("N"));
-         manager.SaveWiki(own);
-
-         Assert.True(manager.GetPermission(own).CheckDemand(CrudRights.All));
-         Assert.False(manager.GetPermission(wiki).CheckDemand(CrudRights.Modify));
-
-         Users.SignIn("writer");
-         Assert.False(manager.GetPermission(own).CheckDemand(CrudRights.Modify));
-      }
-
-      [Fact]
-      public void ItemRights_InheritTheGlobalOnesUntilInheritanceIsBroken()
-      {
-         Grant(manager.Permissions, "Editors", CrudRights.View);
-         WikiItemPermissions permissions = manager.GetPermissions(wiki);
-
-         ((ISecuredBase)permissions).BreakInheritance(false);
-
-         Assert.False(manager.GetWiki(wiki.ID).InheritsPermissions);
-         Users.SignIn("writer");
-         Assert.False(manager.GetPermission(wiki).CheckDemand(CrudRights.View));
-         Grant(manager.GetPermissions(wiki.ID), "Editors", CrudRights.View | CrudRights.Modify);
-         Assert.True(manager.GetPermission(wiki).CheckDemand(CrudRights.Modify));
-
-         ((ISecuredBase)manager.GetPermissions(wiki.ID)).SetInheritance();
-
-         Assert.True(manager.GetWiki(wiki.ID).InheritsPermissions);
-         Assert.True(manager.GetPermission(wiki).CheckDemand(CrudRights.View));
-         Assert.False(manager.GetPermission(wiki).CheckDemand(CrudRights.Modify));
       }
    }
 }

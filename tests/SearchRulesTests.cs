@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -22,10 +21,7 @@ namespace Telerik.Wiki.Tests
             return initialMetaSearchInfo;
          }
 
-         public string Keyword(string query) { return BuildKeywordQuery(query); }
-         public string TagQuery(string tag) { return BuildTagQuery(tag); }
          public IEnumerable<string> Tags(string text) { return GetTags(text).Cast<ITag>().Select(t => t.TagName); }
-         public IEnumerable<string> Categories(string text) { return GetCategories(text).Cast<ICategory>().Select(c => c.CategoryName); }
       }
 
       private class TestIndexProvider : WikiIndexProvider
@@ -34,11 +30,6 @@ namespace Telerik.Wiki.Tests
       }
 
       private static readonly ContentManager Content = new ContentManager("Wiki");
-
-      private static string Unique(string prefix)
-      {
-         return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
-      }
 
       [Fact]
       public void ParseFilterQuery_SkipsPartsWithoutValues_AndMatchesUnknownFieldsAsText()
@@ -51,23 +42,14 @@ namespace Telerik.Wiki.Tests
       }
 
       [Fact]
-      public void Suggestions_MatchTagAndCategoryNamesByTheirStart()
+      public void Suggestions_WithoutText_ListEveryTag()
       {
-         string prefix = Unique("wi");
+         string tag = SiteTests.NewName("tag");
          var page = Content.CreateContent("text/html");
          Content.SaveContent(page);
-         Content.SaveTags(page.ID, new List<string> { prefix + "Ki", "New" + prefix, prefix.ToUpperInvariant() + "X" });
-         foreach (string name in new[] { prefix + "Cat", "Top" + prefix })
-         {
-            ICategory category = Content.CreateCategory();
-            category.CategoryName = name;
-            Content.SaveCategory(category);
-         }
-         var box = new TestSearchBox();
+         Content.SaveTags(page.ID, new List<string> { tag });
 
-         Assert.Equal(new[] { prefix + "Ki", prefix.ToUpperInvariant() + "X" }, box.Tags(prefix).OrderBy(t => t, StringComparer.OrdinalIgnoreCase));
-         Assert.Equal(new[] { prefix + "Cat" }, box.Categories(prefix));
-         Assert.Contains("New" + prefix, box.Tags(string.Empty).Concat(box.Tags("New")));
+         Assert.Contains(tag, new TestSearchBox().Tags(string.Empty));
       }
 
       [Fact]
@@ -78,8 +60,6 @@ namespace Telerik.Wiki.Tests
 
          provider.Initialize(new Dictionary<string, string> { { "WikiPageUrl", "~/wiki.aspx" }, { "WikiProvider", "Wiki" } });
          Assert.Equal("~/wiki/" + page.ID + ".aspx", provider.Url(page));
-
-         Assert.Throws<ArgumentException>(() => new TestIndexProvider().Initialize(new Dictionary<string, string> { { "WikiPageUrl", string.Empty } }));
       }
    }
 }

@@ -24,8 +24,7 @@ namespace Telerik.Wiki.Tests
          string wiki = NewName("W");
          for (int i = 0; i < texts.Length; i++)
          {
-            admin.Get("/Default.aspx?wikiname=" + wiki + "&wikipage=Page" + i + "&wikimode=edit");
-            admin.Post("saveEditContent", "Editor", texts[i], "tagsControl_tags", tags);
+            SavePage(admin, "/Default.aspx?wikiname=" + wiki + "&wikipage=Page" + i, texts[i], "tagsControl_tags", tags);
          }
          return wiki;
       }
@@ -134,6 +133,8 @@ namespace Telerik.Wiki.Tests
          var admin = SignedIn("admin");
          string prefix = NewName("sg");
          WikiWithPages(admin, string.Join(",", Enumerable.Range(0, 12).Select(i => prefix + i)), "Suggested.");
+         admin.Get(admin.Url + "?wikimode=edit");
+         admin.Post("addCategory", "categoryName", prefix + "Cat");
          admin.Get("/Search.aspx");
          string combo = Regex.Match(admin.Html, "name=\"([^\"]*searchWordsList)\"").Groups[1].Value;
 
@@ -146,6 +147,7 @@ namespace Telerik.Wiki.Tests
          Assert.Equal(10, tags.Length);
          Assert.All(tags, t => Assert.StartsWith(prefix, t));
          Assert.Equal(string.Empty, Suggest("Tag", "zz" + prefix));
+         Assert.Equal(prefix + "Cat", Suggest("Category", prefix));
          string wiki = WikiWithPages(admin, string.Empty, "One page.");
          Assert.Equal(wiki, Suggest("Wiki", wiki));
       }

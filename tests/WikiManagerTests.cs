@@ -14,11 +14,6 @@ namespace Telerik.Wiki.Tests
          Users.SignIn("admin");
       }
 
-      private static string NewName(string prefix)
-      {
-         return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-      }
-
       private IContent AddPage(IWiki wiki, string page)
       {
          IContent content = manager.CreateWikiItem(wiki.Name);
@@ -30,7 +25,7 @@ namespace Telerik.Wiki.Tests
       [Fact]
       public void CreateWiki_IsOwnedByTheCurrentUserAndFoundOnceSaved()
       {
-         string name = NewName("Team");
+         string name = SiteTests.NewName("Team");
          IWiki wiki = manager.CreateWiki(name);
          Assert.Null(manager.GetWiki(name));
 
@@ -46,7 +41,7 @@ namespace Telerik.Wiki.Tests
       public void GetWikis_GivesASortedPageAndTheTotal()
       {
          var isolated = new WikiManager("Intranet");
-         string prefix = NewName("P");
+         string prefix = SiteTests.NewName("P");
          foreach (string name in new[] { "c", "a", "b" })
          {
             isolated.SaveWiki(isolated.CreateWiki(prefix + name));
@@ -65,8 +60,8 @@ namespace Telerik.Wiki.Tests
       [Fact]
       public void DeleteWiki_RemovesItsPagesAndNoOtherWikisPages()
       {
-         IWiki doomed = manager.CreateWiki(NewName("Doomed"));
-         IWiki kept = manager.CreateWiki(NewName("Kept"));
+         IWiki doomed = manager.CreateWiki(SiteTests.NewName("Doomed"));
+         IWiki kept = manager.CreateWiki(SiteTests.NewName("Kept"));
          manager.SaveWiki(doomed);
          manager.SaveWiki(kept);
          AddPage(doomed, "Home");
@@ -82,7 +77,7 @@ namespace Telerik.Wiki.Tests
       [Fact]
       public void CreateWikiItem_TiesThePageToItsWiki()
       {
-         IWiki wiki = manager.CreateWiki(NewName("Items"));
+         IWiki wiki = manager.CreateWiki(SiteTests.NewName("Items"));
          manager.SaveWiki(wiki);
 
          IContent page = manager.CreateWikiItem(wiki.Name);
@@ -98,7 +93,7 @@ namespace Telerik.Wiki.Tests
       public void CreateWikiItem_TakesTheDisplayNameDefaultOfTheProvider()
       {
          var intranet = new WikiManager("Intranet");
-         IWiki wiki = intranet.CreateWiki(NewName("Items"));
+         IWiki wiki = intranet.CreateWiki(SiteTests.NewName("Items"));
          intranet.SaveWiki(wiki);
 
          Assert.Equal(false, intranet.CreateWikiItem(wiki).GetMetaData("DisplayName"));
@@ -107,14 +102,14 @@ namespace Telerik.Wiki.Tests
       [Fact]
       public void CreateWikiItem_RejectsAMissingWiki()
       {
-         Assert.Throws<ArgumentException>(() => manager.CreateWikiItem(NewName("Missing")));
+         Assert.Throws<ArgumentException>(() => manager.CreateWikiItem(SiteTests.NewName("Missing")));
          Assert.Throws<ArgumentNullException>(() => manager.CreateWikiItem((IWiki)null));
       }
 
       [Fact]
       public void FindContent_FindsAPageByWikiAndName()
       {
-         IWiki wiki = manager.CreateWiki(NewName("Find"));
+         IWiki wiki = manager.CreateWiki(SiteTests.NewName("Find"));
          manager.SaveWiki(wiki);
          IContent page = AddPage(wiki, "Setup");
 
@@ -127,7 +122,7 @@ namespace Telerik.Wiki.Tests
       [Fact]
       public void GetWikiPath_LeadsToAnExistingPageOrToTheCreationQuery()
       {
-         IWiki wiki = manager.CreateWiki(NewName("Path"));
+         IWiki wiki = manager.CreateWiki(SiteTests.NewName("Path"));
          manager.SaveWiki(wiki);
          IContent page = AddPage(wiki, "Setup");
          bool exists;

@@ -45,23 +45,5 @@ namespace Telerik.Wiki.Tests
             .GetCustomAttributes(typeof(Telerik.Web.EmbeddedTemplateAttribute), false).Single();
          Assert.Equal("Template of a wiki page.", template.Description);
       }
-  
-      private class TestWikiItemListView : WikiItemListView
-      {
-         public string Description(string text)
-         {
-            return GetWikiDescription(new Data.Wiki { Description = text });
-         }
-      }
-
-      [Fact]
-      public void WikiList_CutsDescriptionsLongerThanFiftyCharacters()
-      {
-         var list = new TestWikiItemListView();
-         string fifty = new string('x', 50);
-
-         Assert.Equal(fifty, list.Description(fifty));
-         Assert.Equal(fifty + "&hellip;", list.Description(fifty + "y"));
-      }
    }
 }

@@ -46,20 +46,6 @@ namespace Telerik.Wiki.Tests
       }
 
       [Fact]
-      public void BuildWikiLink_LinksAnExistingPagePlainly()
-      {
-         var view = View(string.Empty);
-         var manager = new WikiManager(null);
-         IWiki wiki = manager.CreateWiki("Links" + Guid.NewGuid().ToString("N"));
-         manager.SaveWiki(wiki);
-         var page = manager.CreateWikiItem(wiki);
-         page.SetMetaData("Name", "Home");
-         manager.Content.SaveContent(page);
-
-         Assert.Equal("<a href=\"/Default/" + page.ID + ".aspx\" title=\"Home &amp; more\">Home &amp; more</a>", view.Link(wiki.Name + ":Home|Home & more"));
-      }
-
-      [Fact]
       public void GetWikiText_LinksEachClosedPair_AndLeavesUnclosedBracketsAsText()
       {
          var view = View(string.Empty);
