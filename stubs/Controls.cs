@@ -160,7 +160,7 @@ namespace Telerik.Web.UI
             Text = text;
             Value = value;
             Enabled = true;
-                        Attributes = new AttributeCollection(state);
+            Attributes = new AttributeCollection(state);
         }
 
         public string Text { get; set; }
@@ -419,11 +419,7 @@ namespace Telerik.Web.UI
         /// <summary>The page shown, from the "page" query string entry (1 for the first), or the last page when that is past it.</summary>
         public int CurrentPageIndex
         {
-            get
-            {
-                int page;
-                return lastPageIndex ?? (Page != null && int.TryParse(Page.Request.QueryString["page"], out page) && page > 1 ? page - 1 : 0);
-            }
+            get { return lastPageIndex ?? (Page == null ? 0 : Telerik.Framework.Web.ControlUtils.PageIndex(Page.Request)); }
         }
 
         public int PageCount

@@ -362,11 +362,17 @@ namespace Telerik.Cms.Engine
                 return comments.FirstOrDefault(c => c.ID == id);
         }
 
-        /// <summary>The comments of an item, or of every item for Guid.Empty, the oldest first.</summary>
-        public virtual IList<Comment> GetComments(Guid parentId)
+        /// <summary>The comments of every item, the oldest first.</summary>
+        public virtual IList<Comment> GetComments()
         {
             lock (SyncRoot)
-                return comments.Where(c => parentId == Guid.Empty || c.ParentID == parentId).OrderBy(c => c.DateCreated).ToList();
+                return comments.OrderBy(c => c.DateCreated).ToList();
+        }
+
+        /// <summary>The comments of an item, the oldest first.</summary>
+        public virtual IList<Comment> GetComments(Guid parentId)
+        {
+            return GetComments().Where(c => c.ParentID == parentId).ToList();
         }
 
         public virtual Comment CreateComment(Guid parentId)
@@ -484,11 +490,8 @@ namespace Telerik.Cms.Engine
                 {
                     var loaded = new Dictionary<string, ContentProviderBase>();
                     var section = (ContentEngineSection)ConfigurationManager.GetSection("cmsEngine");
-                    if (section != null)
-                    {
-                        foreach (ProviderSettings settings in section.Providers)
-                            loaded.Add(settings.Name, (ContentProviderBase)ProvidersHelper.InstantiateProvider(settings, typeof(ContentProviderBase)));
-                    }
+                    foreach (ProviderSettings settings in section.Providers)
+                        loaded.Add(settings.Name, (ContentProviderBase)ProvidersHelper.InstantiateProvider(settings, typeof(ContentProviderBase)));
                     providers = loaded;
                 }
                 return providers;

@@ -221,8 +221,7 @@ namespace Telerik.Cms.Engine.WebControls
 
         protected int GetContentStartIndex()
         {
-            int page;
-            return int.TryParse(Context.Request.QueryString["page"], out page) && page > 1 ? (page - 1) * GetPageSize() : 0;
+            return ControlUtils.PageIndex(Context.Request) * GetPageSize();
         }
 
         protected int GetPageSize() { return ItemsPerPage; }
@@ -321,7 +320,7 @@ namespace Telerik.Cms.Engine.WebControls
         {
             base.OnPreRender(e);
             Repeater list = Container.GetControl<Repeater>("commentsRepeater", true);
-            list.DataSource = View.Manager.Provider.GetComments(View.CurrentItemId).Where(c => c.Visible && c.ParentID == View.CurrentItemId);
+            list.DataSource = View.Manager.Provider.GetComments(View.CurrentItemId).Where(c => c.Visible);
             list.DataBind();
         }
     }
@@ -493,7 +492,7 @@ namespace Telerik.Cms.Engine.WebControls.Admin
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            CommentsGrid.DataSource = Provider.GetComments(Guid.Empty);
+            CommentsGrid.DataSource = Provider.GetComments();
             CommentsGrid.DataBind();
         }
     }

@@ -267,6 +267,13 @@ namespace Telerik.Framework.Web
             return control as T;
         }
 
+        /// <summary>The page, counted from 0, that the "page" entry of a URL made with PagerUrl asks for.</summary>
+        public static int PageIndex(HttpRequest request)
+        {
+            int page;
+            return int.TryParse(request.QueryString["page"], out page) && page > 1 ? page - 1 : 0;
+        }
+
         /// <summary>The URL without its "page" entry, ready for a page number: "/a.aspx?x=1&amp;page=".</summary>
         public static string PagerUrl(string url)
         {
