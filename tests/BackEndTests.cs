@@ -132,6 +132,7 @@ namespace Telerik.Wiki.Tests
          // The name sorts first, so the wiki is on the list's first page.
          string doomed = NewName("0");
          NewWiki(admin, doomed, "Soon gone");
+         string preview = admin.Url;
          var editor = SignedIn("editor");
          editor.Get("/Admin.aspx");
          string row = Regex.Match(editor.Html, "id=\"([\\w]*)_name\"[^>]*>" + doomed + "</a>").Groups[1].Value;
@@ -149,6 +150,8 @@ namespace Telerik.Wiki.Tests
          Assert.DoesNotContain(">" + doomed + "</a>", admin.Html);
          admin.Get("/Default.aspx?wikiname=" + doomed + "&wikipage=" + doomed);
          Assert.Contains("This page does not exist yet.", admin.Html);
+         admin.Get(preview);
+         Assert.Equal(string.Empty, admin.TextOf("wikiName"));
       }
 
       [Fact]

@@ -125,13 +125,15 @@ namespace Telerik.Wiki.WebControls.Admin
                 BackButton1.NavigateUrl = this.GetListCommand();
             }
 
-            // An empty ParentId leaves wiki null and it is still passed on; ShowWikiProperties
-            // then dereferences it.
+            // An empty ParentId, or the ID of no wiki, leaves wiki null; then only the back link
+            // is set.
             IWiki wiki = null;
             if (base.ParentId != Guid.Empty)
             {
                 wiki = this.WikiManager.GetWiki(this.ParentId);
             }
+            if (wiki == null)
+                return;
 
             this.SetContentEditForm(wiki);
             this.SetContentPreview(wiki);
