@@ -142,6 +142,7 @@ namespace Telerik.Wiki.WebControls.Search
             this.ContentViewResult.SingleItemUrl = this.ResultUrl;
             this.ResultTypes.ActiveViewIndex = (int)this.resultType;
             this.WikiSearchResult.ResultUrl = this.ResultUrl;
+            this.CommonSearchResult.IndexCatalogue = this.indexCatalogue;
         }
 
         protected override void OnInit(EventArgs e)
@@ -150,7 +151,7 @@ namespace Telerik.Wiki.WebControls.Search
 
             if (this.Page != null)
             {
-                this.Page.RequiresControlState(this);
+                this.Page.RegisterRequiresControlState(this);
             }
         }
 
@@ -185,13 +186,11 @@ namespace Telerik.Wiki.WebControls.Search
                 if (this.ContentViewResultStats != null)
                 {
                     WikiManager manager = new WikiManager(this.ProviderName);
-                    // A value that is not a GUID throws a FormatException here.
-                    Guid tagID = new Guid(this.Context.Request[this.TagItemKey]);
-                    // Throws if no tag has this id, because GetTag's result is used without a
-                    // check.
-                    string tagName = manager.Content.GetTag(tagID).TagName;
-
-                    this.ContentViewResultStats.Text = String.Format(Resources.Messages.TagResultsStats, tagName);
+                    // A value that is not a GUID, or the ID of no tag, shows no stats.
+                    Guid tagID;
+                    Telerik.Cms.Engine.ITag tag = Guid.TryParse(this.Context.Request[this.TagItemKey], out tagID) ? manager.Content.GetTag(tagID) : null;
+                    if (tag != null)
+                        this.ContentViewResultStats.Text = String.Format(Resources.Messages.TagResultsStats, tag.TagName);
                 }
             }
             else if (!string.IsNullOrEmpty(this.Context.Request["SearchQuery"]))
