@@ -477,7 +477,7 @@ namespace Telerik.Wiki.WebControls
 			base.OnInit( e );
 			if( Page != null )
 			{
-				Page.RequiresControlState( this );
+				Page.RegisterRequiresControlState( this );
 			}
 		}
 

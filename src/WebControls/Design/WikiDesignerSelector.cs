@@ -185,7 +185,7 @@ namespace Telerik.Wiki.WebControls.Design
             {
                 // Without this call SaveControlState and LoadControlState are never invoked and
                 // the wiki name and page are lost on postback.
-                this.Page.RequiresControlState(this);
+                this.Page.RegisterRequiresControlState(this);
             }
         }
 

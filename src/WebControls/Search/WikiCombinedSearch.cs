@@ -102,7 +102,7 @@ namespace Telerik.Wiki.WebControls.Search
             if (this.Page != null)
             {
                 // Keeps indexCatalogue in control state so it survives with view state off.
-                this.Page.RequiresControlState(this);
+                this.Page.RegisterRequiresControlState(this);
             }
         }
 
