@@ -20,8 +20,10 @@ namespace Telerik.Wiki.WebControls
         {
             get
             {
-                // Throws when nothing is selected, since SelectedIndex is then -1.
-                return this.Container.ServicesList.Items[this.Container.ServicesList.SelectedIndex].Text;
+                // Null when nothing is selected, since SelectedIndex is then -1.
+                if (this.Container.ServicesList.SelectedIndex > -1)
+                    return this.Container.ServicesList.Items[this.Container.ServicesList.SelectedIndex].Text;
+                return null;
             }
             set
             {

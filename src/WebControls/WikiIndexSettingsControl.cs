@@ -214,9 +214,11 @@ namespace Telerik.Wiki.WebControls
             // be set by InitSettings before child controls are made.
             if (this.settings != null && this.settings.Count > 0)
             {
-                // Setting SelectedValue to a value not in the list throws, for example a provider
-                // the user may not view.
-                providers.SelectedValue = this.ProviderName = this.settings["WikiProvider"];
+                // A provider missing from the list, for example one the user may not view, is
+                // not selected, since setting SelectedValue to it throws.
+                this.ProviderName = this.settings["WikiProvider"];
+                if (providers.Items.FindByValue(this.ProviderName) != null)
+                    providers.SelectedValue = this.ProviderName;
                 this.ctrlContainer.SingleWikiUrl.Text = this.settings["WikiPageUrl"];
             }
 
@@ -234,9 +236,8 @@ namespace Telerik.Wiki.WebControls
 
             string propertyName = (string)e.CommandArgument;
             PropertyDescriptor descriptor = this.properties.Find(propertyName, false);
-            // Passes the converted string of the whole control, not the property's own value, to
-            // the dialog.
-            propertyValue = descriptor.Converter.ConvertToInvariantString(this);
+            // Passes the property's current value, as a string, to the dialog.
+            propertyValue = descriptor.Converter.ConvertToInvariantString(descriptor.GetValue(this));
 
             editorDialog.Show(propertyName, e.CommandName, propertyValue, this);
         }
