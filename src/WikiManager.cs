@@ -72,14 +72,16 @@ namespace Telerik.Wiki
          get
          {
             // Lazy creation with no locking, so two first requests can each build a dictionary and
-            // one replaces the other. One root is built per configured provider name.
+            // one replaces the other; each is filled before it is shared. One root is built per
+            // configured provider name.
             if (securityRoots == null)
             {
-               securityRoots = new Dictionary<string, ISecured>(ContentManager.Providers.Count);
+               var roots = new Dictionary<string, ISecured>(ContentManager.Providers.Count);
                foreach (var settingsElement in contentSettings.Keys)
                {
-                  securityRoots.Add(settingsElement, new WikiGlobalPermissions(settingsElement));
+                  roots.Add(settingsElement, new WikiGlobalPermissions(settingsElement));
                }
+               securityRoots = roots;
             }
             return securityRoots;
          }
