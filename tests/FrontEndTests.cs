@@ -45,24 +45,25 @@ namespace Telerik.Wiki.Tests
          admin.Post("addCategory", "categoryName", NewName("Guides"));
          string category = Regex.Match(admin.Html, "<option value=\"(Guides\\w+)\">").Groups[1].Value;
 
-         admin.Post("saveEditContent", "Editor", "See [[Setup]] and [[" + team + ":" + team + "|Start]].",
+         admin.Post("saveEditContent", "Editor", "See [[Set & Go]] and [[" + team + ":" + team + "|Start]].",
             "Category_categories", category, "tagsControl_tags", "alpha, beta");
 
          admin.Get(home);
-         string setupLink = "<a href=\"/Default.aspx?wikiname=" + team + "&wikipage=Setup\" title=\"Setup (page does not exist)\" class=\"new\">Setup</a>";
+         string setupLink = "<a href=\"/Default.aspx?wikiname=" + team + "&wikipage=Set+%26+Go\" title=\"Set &amp; Go (page does not exist)\" class=\"new\">Set &amp; Go</a>";
          Assert.Contains("See " + setupLink + " and <a href=\"" + new Uri(home).AbsolutePath + "\" title=\"Start\">Start</a>.", admin.Html);
          Assert.Equal(category, admin.TextOf("Category2"));
          admin.Get(home + "?wikimode=edit");
          Assert.Contains("value=\"alpha, beta\"", admin.Html);
 
-         admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=Setup");
+         admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=Set+%26+Go");
          Assert.Contains("This page does not exist yet.", admin.Html);
+         Assert.Contains("wikipage=Set+%26+Go&amp;wikimode=edit", admin.Html);
          SavePage(admin, admin.Url, "Setup steps.");
          Assert.Equal("Setup steps.", PageText(admin));
          string setup = new Uri(admin.Url).AbsolutePath;
 
          admin.Get(home);
-         Assert.Contains("See <a href=\"" + setup + "\" title=\"Setup\">Setup</a>", admin.Html);
+         Assert.Contains("See <a href=\"" + setup + "\" title=\"Set &amp; Go\">Set &amp; Go</a>", admin.Html);
       }
 
       [Fact]
@@ -78,6 +79,10 @@ namespace Telerik.Wiki.Tests
          admin.Get(home);
          admin.Post("createPage", "wikiPage", "FAQ");
          Assert.Equal("A page with this name already exists in the wiki.", admin.TextOf("pageErrorMessage"));
+         // Another wiki's page of the same name does not stand in the way.
+         CreateWiki(admin, NewName("Team"));
+         admin.Post("createPage", "wikiPage", "FAQ");
+         Assert.Contains("<h1>FAQ</h1>", admin.Html);
       }
 
       [Fact]
