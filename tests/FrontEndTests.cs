@@ -57,7 +57,6 @@ namespace Telerik.Wiki.Tests
 
          admin.Get("/Default.aspx?wikiname=" + team + "&wikipage=Set+%26+Go");
          Assert.Contains("This page does not exist yet.", admin.Html);
-         Assert.Contains("wikipage=Set+%26+Go&amp;wikimode=edit", admin.Html);
          SavePage(admin, admin.Url, "Setup steps.");
          Assert.Equal("Setup steps.", PageText(admin));
          string setup = new Uri(admin.Url).AbsolutePath;

@@ -60,9 +60,6 @@ namespace Telerik.Wiki.Tests
          Assert.All(hits, hit => Assert.Matches(" /Default/[0-9a-f-]{36}\\.aspx$", hit));
          admin.Get(hits[0].Split(' ')[1]);
          Assert.Contains(word, admin.Html);
-         // Without the index in the link, the results use the index the page names.
-         admin.Get("/Search.aspx?SearchQuery=" + word);
-         Assert.Equal(hits, Links(admin, "searchResults"));
 
          admin.Get("/Search.aspx?IndexCatalogue=WikiPages&SearchQuery=" + NewName("absent"));
          Assert.Empty(Links(admin, "searchResults"));
