@@ -47,8 +47,8 @@ namespace Telerik.Wiki
     [AttributeUsage(AttributeTargets.Property)]
     internal class WebSysTemplateAttribute : EmbeddedTemplateAttribute
     {
-        public WebSysTemplateAttribute(string resourceName, string description, string defaultExtPaht, bool isFrontEnd, string lastModified)
-            : base(resourceName, description, defaultExtPaht, isFrontEnd, lastModified)
+        public WebSysTemplateAttribute(string resourceName, string description, string defaultExternalPath, bool isFrontEnd, string lastModified)
+            : base(resourceName, description, defaultExternalPath, isFrontEnd, lastModified)
         {
         }
 

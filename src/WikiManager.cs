@@ -77,9 +77,9 @@ namespace Telerik.Wiki
             if (securityRoots == null)
             {
                var roots = new Dictionary<string, ISecured>(ContentManager.Providers.Count);
-               foreach (var settingsElement in contentSettings.Keys)
+               foreach (var providerName in contentSettings.Keys)
                {
-                  roots.Add(settingsElement, new WikiGlobalPermissions(settingsElement));
+                  roots.Add(providerName, new WikiGlobalPermissions(providerName));
                }
                securityRoots = roots;
             }
@@ -307,28 +307,28 @@ namespace Telerik.Wiki
          string path;
          string urlPart = GetPageUrl(pageUrl);
 
-         IContent wiki = FindContent(wikiName, wikiPage);
+         IContent page = FindContent(wikiName, wikiPage);
 
          string wikiUrl = null;
-         if (wiki != null)
+         if (page != null)
          {
             wikiContentExists = true;
-            wikiUrl = this.Content.Provider.GetContentUrl(wiki);
+            wikiUrl = this.Content.Provider.GetContentUrl(page);
             // For an existing page the ".aspx" of the host page is dropped and the content URL is
             // appended to it. For example "/site/wiki.aspx" becomes "/site/wiki" followed by the
             // content URL.
             urlPart = urlPart.Replace(".aspx", "");
          }
-         if (wiki == null)
+         if (page == null)
          {
             // The separator depends on whether the host URL already has a query string. For
             // example "/w.aspx" becomes "/w.aspx?wikiname=A&wikipage=B", while "/w.aspx?x=1"
             // becomes "/w.aspx?x=1&wikiname=A&wikipage=B". Names are URL-encoded.
-            string character = "?";
-            if (urlPart.Contains(character))
-               character = "&";
+            string separator = "?";
+            if (urlPart.Contains(separator))
+               separator = "&";
             wikiUrl = string.Format("{0}{1}={2}&{3}={4}",
-                character,
+                separator,
                 WikiNameKey, HttpUtility.UrlEncode(wikiName),
                  WikiPageKey, HttpUtility.UrlEncode(wikiPage));
          }

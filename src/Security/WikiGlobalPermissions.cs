@@ -32,10 +32,10 @@ namespace Telerik.Wiki.Security
 			{
 				// The list is rebuilt from the manager on every read, so each access returns new
 				// permission objects.
-				IList secured = this.WikiManager.GetWikis();
-				IList wikiPermissions = new System.Collections.Generic.List<WikiItemPermissions>(secured.Count);
+				IList wikis = this.WikiManager.GetWikis();
+				IList wikiPermissions = new System.Collections.Generic.List<WikiItemPermissions>(wikis.Count);
 
-				foreach (IWiki wiki in secured)
+				foreach (IWiki wiki in wikis)
 				{
 					// Each item permission gets this collection as its parent so that inheritance
 					// can fall back to the global rights.

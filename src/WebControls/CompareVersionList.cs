@@ -128,13 +128,13 @@ namespace Telerik.Wiki.WebControls
         private void SetContentDiff(VersionManager manager, DiffEngine diffEngine, List<int> versions)
         {
             string referenceContent = this.GetDataByVersion(manager, versions[0], "Content");
-            string referenceContent2 = this.GetDataByVersion(manager, versions[1], "Content");
+            string comparedContent = this.GetDataByVersion(manager, versions[1], "Content");
 
             // The first ticked version is the reference and the second is compared against it.
-            string diffContent = diffEngine.GetDiffs(referenceContent, referenceContent2);
+            string diffContent = diffEngine.GetDiffs(referenceContent, comparedContent);
 
-            ITextControl srcContent = this.container.GetControl<ITextControl>("diffContent", true);
-            srcContent.Text = diffContent;
+            ITextControl diffText = this.container.GetControl<ITextControl>("diffContent", true);
+            diffText.Text = diffContent;
         }
 
         private string GetDataByVersion(VersionManager manager, int version, string dataKey)

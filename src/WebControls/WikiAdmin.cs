@@ -433,8 +433,8 @@ namespace Telerik.Wiki.WebControls
             {
                 // URL rewriting stores the content ID under the provider's item key, which takes
                 // priority over the query string.
-                Telerik.Web.IUrlRewriteData result = (Telerik.Web.IUrlRewriteData)Context.Items[this.WikiManager.Content.Provider.ContentItemKey];
-                wikiPageId = (Guid)result.Data;
+                Telerik.Web.IUrlRewriteData rewriteData = (Telerik.Web.IUrlRewriteData)Context.Items[this.WikiManager.Content.Provider.ContentItemKey];
+                wikiPageId = (Guid)rewriteData.Data;
             }
             else if (!string.IsNullOrEmpty(Context.Request[ContentItemKey]))
                 wikiPageId = new Guid(Context.Request[ContentItemKey]);

@@ -244,10 +244,10 @@ namespace Telerik.Wiki.WebControls
 
         void editorDialog_PropertyChanged(object source, PropertyValueChangedEventArgs e)
         {
-            string str = (string)e.PropertyValue;
+            string propertyValue = (string)e.PropertyValue;
             // The dialog value is taken as ";"-separated with the URL in the second piece, e.g.
             // "id;/wiki"; a value without ";" throws.
-            string[] items = str.Split(';');
+            string[] items = propertyValue.Split(';');
 
             this.SetProperty(this, this.properties, e.PropertyName, items[1]);
         }
@@ -258,9 +258,9 @@ namespace Telerik.Wiki.WebControls
             descriptor.SetValue(component, value);
         }
 
-        public void InitSettings(IDictionary<string, string> _settings)
+        public void InitSettings(IDictionary<string, string> settings)
         {
-            this.settings = _settings;
+            this.settings = settings;
         }
 
         /// <summary>

@@ -437,11 +437,11 @@ namespace Telerik.Wiki.WebControls.Admin
 			{
 				// Zero and zero with an empty filter are passed to fetch the wiki's pages; a null
 				// or empty result skips the loop.
-				var webpages = this.WikiManager.Content.GetContent(0, 0, string.Empty, wiki.ID);
+				var pages = this.WikiManager.Content.GetContent(0, 0, string.Empty, wiki.ID);
 
-				if (webpages != null && webpages.Count > 0)
+				if (pages != null && pages.Count > 0)
 				{
-					foreach (IContent content in webpages)
+					foreach (IContent content in pages)
 					{
 						// Each page is saved on its own. If one fails partway, earlier pages keep
 						// the new name while the wiki keeps the old one.

@@ -141,11 +141,11 @@ namespace Telerik.Wiki.WebControls.Admin
                     deleteButton.CommandArgument = wiki.ID.ToString();
                 }
 
-                HyperLink tempLink = e.Item.FindControl("name") as HyperLink;
-                if (tempLink != null)
+                HyperLink nameLink = e.Item.FindControl("name") as HyperLink;
+                if (nameLink != null)
                 {
-                    tempLink.Text = wiki.Name;
-                    tempLink.NavigateUrl = this.GetPreviewItemCommand(wiki.ID);
+                    nameLink.Text = wiki.Name;
+                    nameLink.NavigateUrl = this.GetPreviewItemCommand(wiki.ID);
                 }
 
                 //Just set the Description

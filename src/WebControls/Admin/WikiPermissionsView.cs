@@ -234,10 +234,10 @@ namespace Telerik.Wiki.WebControls.Admin
 
             EnsureChildControls();
 
-            WikiItemPermission p = this.GetPermission(SecurityPermissions.CrudRights.ChangePermissions);
+            WikiItemPermission permission = this.GetPermission(SecurityPermissions.CrudRights.ChangePermissions);
             // Without ChangePermissions the editor is still shown but disabled, and no handlers or
             // data are attached.
-            if ( p.CheckDemand() )
+            if ( permission.CheckDemand() )
             {
                 this.PermSet.Changed += this.PermSet_Changed;
                 this.PermSet.NeedDataSource += this.PermSet_NeedDataSource;

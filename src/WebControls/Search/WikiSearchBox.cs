@@ -345,12 +345,12 @@ namespace Telerik.Wiki.WebControls.Search
             // The loop stops once maxCount matches are collected.
             for (int i = 0; i < count && result.Count < maxCount; i++)
             {
-                ITag t = source[i] as ITag;
+                ITag tag = source[i] as ITag;
                 // Matching is a case-insensitive prefix test, so "wi" matches "Wiki" but not
                 // "NewWiki".
-                if (allResults || t.TagName.StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
+                if (allResults || tag.TagName.StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    result.Add(t);
+                    result.Add(tag);
                 }
             }
             return result;
@@ -369,10 +369,10 @@ namespace Telerik.Wiki.WebControls.Search
             // Same bound as GetTags: at most maxCount categories are collected.
             for (int i = 0; i < count && result.Count < maxCount; i++)
             {
-                ICategory t = source[i] as ICategory;
-                if (allResults || t.CategoryName.StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
+                ICategory category = source[i] as ICategory;
+                if (allResults || category.CategoryName.StartsWith(text, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    result.Add(t);
+                    result.Add(category);
                 }
             }
             return result;
