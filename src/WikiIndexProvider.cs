@@ -94,7 +94,7 @@ namespace Telerik.Wiki
 			settings.TryGetValue("WikiProvider", out wikiProvider);
 
             if (string.IsNullOrEmpty(wikiPageUrl))
-                throw new ArgumentException(string.Format("CannotCreateAbsoluteUri"));
+                throw new ArgumentException("CannotCreateAbsoluteUri");
 			
 			// The settings are validated before base initialization runs.
 			base.Initialize(settings);

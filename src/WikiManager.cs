@@ -304,7 +304,6 @@ namespace Telerik.Wiki
       {
          // Return the url to the wiki page
          wikiContentExists = false;
-         string path;
          string urlPart = GetPageUrl(pageUrl);
 
          IContent page = FindContent(wikiName, wikiPage);
@@ -332,8 +331,7 @@ namespace Telerik.Wiki
                 WikiNameKey, HttpUtility.UrlEncode(wikiName),
                  WikiPageKey, HttpUtility.UrlEncode(wikiPage));
          }
-         path = urlPart + wikiUrl;
-         return path;
+         return urlPart + wikiUrl;
       }
 
       public string GetPageUrl(string pageUrl)
@@ -351,13 +349,11 @@ namespace Telerik.Wiki
                pageUrl = page.DefaultUrl.Url;
             }
          }
-         string url = pageUrl;
          // Only app-relative paths ("~/...") are accepted. Anything else, including an absolute
          // URL, gives an empty string, so callers get a bare relative query or content URL.
-         if (!string.IsNullOrEmpty(url) && VirtualPathUtility.IsAppRelative(url))
+         if (!string.IsNullOrEmpty(pageUrl) && VirtualPathUtility.IsAppRelative(pageUrl))
          {
-            url = VirtualPathUtility.ToAbsolute(pageUrl);
-            return url;
+            return VirtualPathUtility.ToAbsolute(pageUrl);
          }
          return string.Empty;
       }

@@ -127,10 +127,9 @@ namespace Telerik.Wiki.WebControls
             AddCategory.Command += this.Button_Command;
 
             // fill the drop-down menu with existing categories
-            Guid? selectedId = null;
             // Rebuilt on every init, including postbacks, from the current categories with nothing
             // selected.
-            this.BindCategoriesList(this.ParentCategoriesList, selectedId, null);
+            this.BindCategoriesList(this.ParentCategoriesList, null, null);
 
             // The form panel starts hidden on first load; on postback the client-side value
             // decides.
@@ -196,8 +195,7 @@ namespace Telerik.Wiki.WebControls
         /// <param name="e">The <see cref="System.Web.UI.WebControls.CommandEventArgs"/> instance containing the event data.</param>
         protected virtual void Button_Command(object sender, CommandEventArgs e)
         {
-            string commandName = e.CommandName;
-            switch (commandName)
+            switch (e.CommandName)
             {
                 case "AddCategoryNode":
                     this.AddNewCategory();
@@ -280,7 +278,6 @@ namespace Telerik.Wiki.WebControls
         /// <param name="categories">The categories.</param>
         protected virtual void AddCategoryNode(RadComboBox comboBox, Guid parentId, Guid? selectedCategoryId, Guid? disabledCategoryId, IList categories)
         {
-            Guid? selectedId;
             foreach (ICategory childNode in categories)
             {
                 // FindItemByValue skips categories that are already listed, which stops a node
@@ -289,12 +286,8 @@ namespace Telerik.Wiki.WebControls
                 {
                     RadComboBoxItem categoryItemNode = new RadComboBoxItem(childNode.CategoryName, childNode.ID.ToString());
 
-                    if (selectedCategoryId != null)
-                    {
-                        selectedId = selectedCategoryId;
-                        if (selectedId != null && childNode.ID == selectedId.GetValueOrDefault())
-                            categoryItemNode.Selected = true;
-                    }
+                    if (childNode.ID == selectedCategoryId)
+                        categoryItemNode.Selected = true;
 
                     if (childNode.ID == disabledCategoryId)
                         categoryItemNode.Enabled = false;

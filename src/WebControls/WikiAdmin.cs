@@ -216,11 +216,10 @@ namespace Telerik.Wiki.WebControls
                     WikiItemPermission wikiPermission = WikiManager.GetPermission(wiki);
                     // Page creation needs the Create right on the resolved wiki itself; a missing
                     // wiki or an empty name hides page creation.
-                    bool canCreateWiki = wikiPermission.CheckDemand(CrudRights.Create);
-                    canAddPage = canCreateWiki;
+                    canAddPage = wikiPermission.CheckDemand(CrudRights.Create);
                     // wikiPageCreating is set only by the page button's command, so a page is
                     // created only on that postback and only with permission.
-                    if (canCreateWiki && wikiPageCreating)
+                    if (canAddPage && wikiPageCreating)
                         CreateWikiPage();
                 }
                 else

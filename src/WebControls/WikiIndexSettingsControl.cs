@@ -232,12 +232,10 @@ namespace Telerik.Wiki.WebControls
 
         void SelectSingleWikiUrl_Command(object sender, CommandEventArgs e)
         {
-            object propertyValue;
-
             string propertyName = (string)e.CommandArgument;
             PropertyDescriptor descriptor = this.properties.Find(propertyName, false);
             // Passes the property's current value, as a string, to the dialog.
-            propertyValue = descriptor.Converter.ConvertToInvariantString(descriptor.GetValue(this));
+            object propertyValue = descriptor.Converter.ConvertToInvariantString(descriptor.GetValue(this));
 
             editorDialog.Show(propertyName, e.CommandName, propertyValue, this);
         }

@@ -518,8 +518,8 @@ namespace Telerik.Wiki.WebControls
 			// filter by wiki name
 			if( !string.IsNullOrEmpty( wikiName ) )
 			{
-				var builder = new Telerik.Cms.Engine.ContentViewFiltering.ContentFilterBuilder( this );
-				builder.AddFilter( new Telerik.Cms.Engine.ContentViewFiltering.ContentFilterStatement( "Wiki", string.Format( "\"{0}\"", wikiName ) ) );
+				var builder = new ContentFilterBuilder( this );
+				builder.AddFilter( new ContentFilterStatement( "Wiki", string.Format( "\"{0}\"", wikiName ) ) );
 			}
 
 
@@ -534,8 +534,8 @@ namespace Telerik.Wiki.WebControls
 			}
 
 
-			if( this.BehaviorMode == Telerik.Wiki.WebControls.WikiView.BehaviorModes.AutoDetect
-				|| this.BehaviorMode == Telerik.Wiki.WebControls.WikiView.BehaviorModes.SingleItem )
+			if( this.BehaviorMode == BehaviorModes.AutoDetect
+				|| this.BehaviorMode == BehaviorModes.SingleItem )
 			{
 				if( Context.Items.Contains( Manager.Provider.ContentItemKey ) )
 				{
@@ -904,8 +904,7 @@ namespace Telerik.Wiki.WebControls
 
 				if( wikiContentExists )
 				{
-					object tempContent = ItemContent.Content;
-					string rawContent = ( string )tempContent;
+					string rawContent = ( string )ItemContent.Content;
 
 					// resolve dynamic links to Edit
 					if( ItemContent is IDynamicLinkContainer && ( ( IDynamicLinkContainer )ItemContent ).HasDynamicLinks )
@@ -1198,7 +1197,7 @@ namespace Telerik.Wiki.WebControls
 
 			//Note: Read IMPORTANT note in SingleItemTemplate.ascx (placed in Category controls). 
 			// When that note changes this note must change also to fix category link navigation bug
-			HyperLink hyperLink = ( ( GenericContainer )( SingleContainer ) ).GetControl<HyperLink>( "Category2", false );
+			HyperLink hyperLink = SingleContainer.GetControl<HyperLink>( "Category2", false );
 			if( hyperLink != null )
 			{
 				base.SetItemCategory( hyperLink, item );
@@ -1207,7 +1206,7 @@ namespace Telerik.Wiki.WebControls
 			object displayNameValue = item.GetMetaData( "DisplayName" );
 			if( displayNameValue != null )
 			{
-				Control nameControl = ( ( GenericContainer )( SingleContainer ) ).GetControl<Control>( "plhName", false );
+				Control nameControl = SingleContainer.GetControl<Control>( "plhName", false );
 				if( nameControl != null )
 				{
 					nameControl.Visible = ( bool )displayNameValue;
@@ -1227,15 +1226,9 @@ namespace Telerik.Wiki.WebControls
 			}
 
 			WikiSingleItemContainer container = WikiSingleContainer;
-			Guid itemGuid = Guid.Empty;
 			IContent content;
 
-			if( itemId != Guid.Empty )
-			{
-				itemGuid = itemId;
-			}
-
-			if( itemGuid == Guid.Empty )
+			if( itemId == Guid.Empty )
 			{
 				content = WikiManager.CreateWikiItem( wiki );
 				content.SetMetaData( "Name", wikiPage );
@@ -1243,7 +1236,7 @@ namespace Telerik.Wiki.WebControls
 			}
 			else
 			{
-				content = Manager.GetStagedContent( itemGuid );
+				content = Manager.GetStagedContent( itemId );
 			}
 
 			content.Content = LinkParser.UnresolveLinks( container.Editor.Content );
@@ -1327,14 +1320,13 @@ namespace Telerik.Wiki.WebControls
 			return text.ToString();
 		}
 
-		protected string BuildWikiLink( string val )
+		protected string BuildWikiLink( string link )
 		{
 			string wiki = wikiName;
 			string wikiPage = null;
 			string display = null;
-			string query = val;
 
-			string[] subStr = query.Split( ':' );
+			string[] subStr = link.Split( ':' );
 			string[] linkAndTitle = null;
 
 			switch( subStr.Length )

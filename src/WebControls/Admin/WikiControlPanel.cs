@@ -79,12 +79,12 @@ namespace Telerik.Wiki.WebControls.Admin
 				(WikiGlobalPermissions)WikiManager.SecurityRoots[defaultProviderName], CrudRights.View);
 			// When the user cannot view the default provider, the first configured provider they
 			// may view is used. An empty string means there is none.
-			if (((ApplicationPermission)permission).CheckDemand())
+			if (permission.CheckDemand())
 				return defaultProviderName;
 
 			foreach (GenericContentElement element in ConfigHelper.Handler.GenericContentProviders) {
 				permission = new WikiGlobalPermission((WikiGlobalPermissions)WikiManager.SecurityRoots[element.ProviderName], CrudRights.View);
-				if (((ApplicationPermission)permission).CheckDemand())
+				if (permission.CheckDemand())
 					return element.ProviderName;
 			}
 			return string.Empty;

@@ -103,7 +103,7 @@ namespace Telerik.Wiki.WebControls.Admin
             {
                 // The row index selects the key stored for that row; the value is cast to Guid, so
                 // the "ID" key must hold a Guid.
-                Guid id = (Guid)((System.Collections.Hashtable)this.WikiList.MasterTableView.DataKeyValues[e.Item.ItemIndex])["ID"];
+                Guid id = (Guid)this.WikiList.MasterTableView.DataKeyValues[e.Item.ItemIndex]["ID"];
                 IWiki wiki = this.WikiManager.GetWiki(id);
 
                 // The right is checked again on the server because a hidden delete button does not

@@ -287,7 +287,7 @@ namespace Telerik.Wiki.WebControls.Admin
 
         protected void PermSet_NeedDataSource(object sender, SecuredObjectEventArgs e)
         {
-            e.SecuredObject = (SecurityPermissions.ISecuredBase)this.GetPermissions();
+            e.SecuredObject = this.GetPermissions();
         }
 
         /// <summary>

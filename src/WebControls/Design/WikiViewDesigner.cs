@@ -87,24 +87,21 @@ namespace Telerik.Wiki.WebControls.Design
         {
             // Depth-first search; the first match in document order wins, and when nothing is
             // found the result is null.
-            Control result = null;
             foreach (Control c in container.Controls)
             {
-                result = c;
-
-                if (result.ID == id)
+                if (c.ID == id)
                 {
-                    return result;
+                    return c;
                 }
 
-                result = FindControlRecursive(result, id);
+                Control result = FindControlRecursive(c, id);
                 if (result != null)
                 {
                     return result;
                 }
             }
 
-            return result;
+            return null;
         } 
 
         #endregion

@@ -328,20 +328,17 @@ namespace Telerik.Wiki.WebControls.Search
                 infos.Add(new MetaSearchInfo(0, metaData, text, SearchCondition.Like));
             }
 
-            IList results = Manager.GetContent(0, this.MaxItemRequested, metaData + " ASC", infos.ToArray());
-            return results;
+            return Manager.GetContent(0, this.MaxItemRequested, metaData + " ASC", infos.ToArray());
         }
 
         protected IList GetTags(string text)
         {
-            IList result = null;
-
             bool allResults = string.IsNullOrEmpty(text);
             IList source = Manager.GetTags(null, null, false);
             int count = source.Count;
             int maxCount = MaxItemRequested;
 
-            result = new List<ITag>(maxCount);
+            IList result = new List<ITag>(maxCount);
             // The loop stops once maxCount matches are collected.
             for (int i = 0; i < count && result.Count < maxCount; i++)
             {
@@ -358,14 +355,12 @@ namespace Telerik.Wiki.WebControls.Search
 
         protected IList GetCategories(string text)
         {
-            IList result = null;
-
             bool allResults = string.IsNullOrEmpty(text);
             IList source = Manager.GetCategories(true, false);
             int count = source.Count;
             int maxCount = MaxItemRequested;
 
-            result = new List<ICategory>(maxCount);
+            IList result = new List<ICategory>(maxCount);
             // Same bound as GetTags: at most maxCount categories are collected.
             for (int i = 0; i < count && result.Count < maxCount; i++)
             {

@@ -159,7 +159,7 @@ namespace Telerik.Wiki.WebControls.Search
             IList list = SearchContent(out resultCount);
             // A PostsPerPage of 0 gives one page; otherwise 25 results at 10 per page give
             // Ceiling(2.5) = 3 pages.
-            int pageCount = PostsPerPage == 0 ? 1 : (int)(Math.Ceiling((decimal)resultCount / (decimal)PostsPerPage));
+            int pageCount = PostsPerPage == 0 ? 1 : (int)(Math.Ceiling((decimal)resultCount / PostsPerPage));
             if (pageCount == 0 && resultCount > 0)
             {
                 pageCount = 1;
