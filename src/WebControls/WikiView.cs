@@ -1296,10 +1296,10 @@ namespace Telerik.Wiki.WebControls
 
 					if( lastIndex != -1 && ( nextIndex == -1 || lastIndex < nextIndex ) )
 					{
-						token = rawText.Substring( firstIndex, lastIndex - firstIndex + WikiOpenBracket.Length );
+						token = rawText.Substring( firstIndex, lastIndex - firstIndex + WikiCloseBracket.Length );
 						rawText = rawText.Replace( token, new string( '-', token.Length ) );
 
-						text.Replace( token, BuildWikiLink( token.Substring( 2, token.Length - 4 ) ) );
+						text.Replace( token, BuildWikiLink( token.Substring( WikiOpenBracket.Length, token.Length - WikiOpenBracket.Length - WikiCloseBracket.Length ) ) );
 
 						if( nextIndex != -1 )
 							continue;

@@ -325,7 +325,7 @@ namespace Telerik.Wiki.WebControls.Search
             List<IMetaSearchInfo> infos = new List<IMetaSearchInfo>();
             if (!string.IsNullOrEmpty(text))
             {
-                infos.Add(new MetaSearchInfo(0, metaData, text, SearchCondition.Like));
+                infos.Add(new MetaSearchInfo(MetaValueTypes.String, metaData, text, SearchCondition.Like));
             }
 
             return Manager.GetContent(0, this.MaxItemRequested, metaData + " ASC", infos.ToArray());
