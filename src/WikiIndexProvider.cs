@@ -87,7 +87,7 @@ namespace Telerik.Wiki
 
 		/// <summary/>
 		public override void Initialize(IDictionary<string, string> settings) {
-			// The indexer indexer reads "WikiPageUrl" with the dictionary indexer, which throws
+			// The indexer reads "WikiPageUrl" with the dictionary indexer, which throws
 			// KeyNotFoundException when the setting is absent; an empty value throws
 			// ArgumentException below.
 			this.wikiPageUrl = settings["WikiPageUrl"];

@@ -59,7 +59,7 @@ namespace Telerik.Wiki.Security
 		}
 
 		/// <summary>
-		/// Gets a value indicating whether item permission set inherity their parent layout.
+		/// Gets a value indicating whether item permission set inherit their parent layout.
 		/// </summary>
 		/// <value>
 		/// 	<c>true</c> if inherits permissions; otherwise, <c>false</c>.

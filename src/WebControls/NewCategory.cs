@@ -269,7 +269,7 @@ namespace Telerik.Wiki.WebControls
         }
 
         /// <summary>
-        /// Recursive method used to build the categories tree of thier parents-children references.
+        /// Recursive method used to build the categories tree of their parents-children references.
         /// </summary>
         /// <param name="comboBox">The combo box.</param>
         /// <param name="parentId">The parent id.</param>

@@ -11,8 +11,8 @@ namespace Telerik.Wiki.WebControls
     using Telerik.Web.UI;
 
     /// <summary>
-    /// Front-end picker: a combo of spaces and a load-on-demand combo of pages within the chosen
-    /// space.
+    /// Front-end picker: a combo of wikis and a load-on-demand combo of pages within the chosen
+    /// wiki.
     /// </summary>
     public class WikiSelector : SimpleControl
     {
@@ -161,7 +161,7 @@ namespace Telerik.Wiki.WebControls
             this.WikiList.ItemDataBound += this.WikiList_ItemDataBound;
             this.WikiList.DataTextField = "Name";
             this.WikiList.DataValueField = "Name";
-            // The space list is bound on every init, postback included.
+            // The wiki list is bound on every init, postback included.
             this.WikiList.DataSource = this.WikiManager.GetWikis();
             this.WikiList.DataBind();
         }
@@ -179,7 +179,7 @@ namespace Telerik.Wiki.WebControls
         {
             base.OnPreRender(e);
 
-            // With HideSingleWiki set and at most one space, the space combo is hidden by CSS, not
+            // With HideSingleWiki set and at most one wiki, the wiki combo is hidden by CSS, not
             // removed, so client script can still reach it.
             if(this.HideSingleWiki && this.WikiList.Items.Count <= 1)
             {
@@ -200,7 +200,7 @@ namespace Telerik.Wiki.WebControls
 
         protected void PagesList_ItemsRequested(object o, RadComboBoxItemsRequestedEventArgs e)
         {
-            // The space comes from the client context under "wikiName"; the "wikiname" query
+            // The wiki comes from the client context under "wikiName"; the "wikiname" query
             // string is the fallback.
             string wikiName = e.Context[WikiNameClientKey] as string;
             if (string.IsNullOrEmpty(wikiName))
@@ -231,7 +231,7 @@ namespace Telerik.Wiki.WebControls
             }
 
             // The page count goes out as a "contentCount" attribute for client script; this runs
-            // one count query per space.
+            // one count query per wiki.
             int count = this.WikiManager.Content.ContentCount(wiki.ID);
             
             e.Item.Attributes.Add("contentCount", count.ToString());                
@@ -252,7 +252,7 @@ namespace Telerik.Wiki.WebControls
 
         protected IList GetFilteredContentByWiki(string wikiName, string text)
         {
-            // With no space there is nothing to filter on, and a null result adds no items.
+            // With no wiki there is nothing to filter on, and a null result adds no items.
             if (string.IsNullOrEmpty(wikiName))
             {
                 return null;
@@ -262,7 +262,7 @@ namespace Telerik.Wiki.WebControls
             if (!string.IsNullOrEmpty(text))
             {
                 // An empty typed text adds no name filter, so the first MaxItemRequested pages of
-                // the space are returned.
+                // the wiki are returned.
                 searchInfos.Add(new MetaSearchInfo(MetaValueTypes.String, "Name", text, SearchCondition.Contains));
             }
 

@@ -98,7 +98,7 @@ namespace Telerik.Wiki.WebControls.Admin
 		/// <summary>
 		/// Initializes the controls current view child controls.
 		/// </summary>
-		/// <param name="viewContainer">This views child conatiner.</param>
+		/// <param name="viewContainer">This views child container.</param>
 		protected override void InitializeControls(System.Web.UI.Control viewContainer)
 		{
 			base.InitializeControls(viewContainer);
@@ -189,7 +189,7 @@ namespace Telerik.Wiki.WebControls.Admin
 		/// <summary>
 		/// Initializes the controls current view child controls.
 		/// </summary>
-		/// <param name="viewContainer">This views child conatiner.</param>
+		/// <param name="viewContainer">This views child container.</param>
 		protected override void InitializeControls(System.Web.UI.Control viewContainer)
 		{
 			base.InitializeControls(viewContainer);
@@ -310,7 +310,7 @@ namespace Telerik.Wiki.WebControls.Admin
 		/// <summary>
 		/// Initializes the controls current view child controls.
 		/// </summary>
-		/// <param name="viewContainer">This views child conatiner.</param>
+		/// <param name="viewContainer">This views child container.</param>
 		protected override void InitializeControls(System.Web.UI.Control viewContainer)
 		{
 			base.InitializeControls(viewContainer);

@@ -132,7 +132,7 @@ namespace Telerik.Wiki.WebControls.Admin
 		/// <summary>
 		/// Initializes the controls current view child controls.
 		/// </summary>
-		/// <param name="viewContainer">This views child conatiner.</param>
+		/// <param name="viewContainer">This views child container.</param>
 		protected override void InitializeControls(Control viewContainer)
 		{
 			base.InitializeControls(viewContainer);

@@ -10,7 +10,7 @@ namespace Telerik.Wiki.WebControls.Admin
     using Resources;
     
     /// <summary>
-    /// Admin list of knowledge spaces, paged through an ObjectDataSource bound to the grid, with
+    /// Admin list of wikis, paged through an ObjectDataSource bound to the grid, with
     /// create and delete controls shown only to users holding the matching rights.
     /// </summary>
     public class WikiItemListView : ViewModeControl<WikiItemsView>
@@ -131,7 +131,7 @@ namespace Telerik.Wiki.WebControls.Admin
                 }
 
                 IButtonControl deleteButton = e.Item.FindControl("deleteButton") as IButtonControl;
-                // Delete is decided per space, because the permission comes from that space rather
+                // Delete is decided per wiki, because the permission comes from that wiki rather
                 // than from the module as a whole.
                 bool deleteAllowed = this.WikiManager.GetPermission(wiki).CheckDemand(CrudRights.Delete);
 
@@ -201,7 +201,7 @@ namespace Telerik.Wiki.WebControls.Admin
 
         protected virtual string GetWikiDescription(IWiki wiki)
         {
-            // A null Description would throw here, so each space is expected to carry at least an
+            // A null Description would throw here, so each wiki is expected to carry at least an
             // empty string.
             if (wiki.Description.Length <= MaxDescriptionLength)
             {
@@ -232,7 +232,7 @@ namespace Telerik.Wiki.WebControls.Admin
         }
 
         /// <summary>
-        /// Checks the right at module level through the host's manager, not against one space.
+        /// Checks the right at module level through the host's manager, not against one wiki.
         /// </summary>
         protected bool CheckPermission(int right)
         {

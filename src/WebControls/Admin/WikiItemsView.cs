@@ -8,7 +8,7 @@ namespace Telerik.Wiki.WebControls.Admin
     using Telerik.Wiki.Resources;
 
     /// <summary>
-    /// Host for the admin views of spaces; each view is registered by name with its title and
+    /// Host for the admin views of wikis; each view is registered by name with its title and
     /// description looked up in the Messages resources.
     /// </summary>
     public class WikiItemsView : ViewModeControl<WikiControlPanel>, IGenericContentHost

@@ -20,7 +20,7 @@ namespace Telerik.Wiki.WebControls.Admin
 
 
     /// <summary>
-    /// A sample control created as an ascx web control template.
+    /// Back-office view of one wiki's permissions, with tabs leading to its preview and edit views.
     /// </summary>
     public class WikiPermissionsView : ViewModeControl<WikiItemsView>
     {
@@ -33,7 +33,7 @@ namespace Telerik.Wiki.WebControls.Admin
 
 
         /// <summary>
-        /// Locaization file name.
+        /// Localization file name.
         /// </summary>
         public const string PermissionsLocalizationFile = "Telerik.Wiki.Resources.Messages.resx";
 
@@ -127,7 +127,7 @@ namespace Telerik.Wiki.WebControls.Admin
             /// <summary>
             /// Gets the edit view command for specific item.
             /// </summary>
-            /// <param name="id">The category id.</param>
+            /// <param name="id">The wiki id.</param>
             /// <returns>The requested url.</returns>
             public virtual string GetPermissionsItemCommand(Guid id)
             {
@@ -254,7 +254,7 @@ namespace Telerik.Wiki.WebControls.Admin
 
         /// <summary>
         /// Get the permission object that represents all permissions applied to the current item
-        /// wthout the wiki restrictions.
+        /// without the wiki restrictions.
         /// </summary>
         /// <returns>A collection of permission records.</returns>
         protected virtual WikiItemPermissions GetPermissions()

@@ -104,7 +104,7 @@ namespace Telerik.Wiki.WebControls.Admin
         /// <summary>
         /// Gets the edit view command for specific item.
         /// </summary>
-        /// <param name="id">The category id.</param>
+        /// <param name="id">The wiki id.</param>
         /// <returns>The requested url.</returns>
         public virtual string GetPermissionsItemCommand(Guid id)
         {

@@ -13,13 +13,13 @@ namespace Telerik.Wiki.WebControls.Admin
 
 
     /// <summary>
-    /// This is a sample control created as an ascx web control template.
+    /// Tag list for the wiki control panel that inherits everything from TagsView and only
+    /// supplies its own template.
     /// </summary>
     public class WikiTagsView : TagsView<WikiControlPanel>
     {
         /// <summary>
-        /// Tag list for the wiki control panel that inherits everything from TagsView and only
-        /// supplies its own template.
+        /// The layout template name
         /// </summary>
         private const string wikiTagsViewTemplateName = "Telerik.Wiki.Resources.ControlTemplates.Backend.WikiTagsView.ascx";
 
