@@ -6,7 +6,6 @@ namespace Telerik.Wiki.WebControls.Admin
 	using System.Web.UI.HtmlControls;
 	using Telerik.Cms.Engine;
 	using Telerik.Cms.Web.UI;
-#pragma warning disable
 	using Telerik.Personalization;
 	using Telerik.Security.Permissions;
 	using Telerik.Web.UI;
