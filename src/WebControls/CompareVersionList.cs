@@ -35,7 +35,7 @@ namespace Telerik.Wiki.WebControls
 
                 this.DiffContainer.Visible = false;
                 this.DiffContainer.EnableViewState = false;
-                ((FileSelector)this.CssFileLink1).AssemblyInfo = this.GetType();
+                this.CssFileLink1.AssemblyInfo = this.GetType();
                 // The caption is cleared each time and filled only after a successful comparison.
                 this.VersionsCompared.Text = null;
                 ((Control)this.VersionsCompared).EnableViewState = false;
